@@ -217,7 +217,7 @@ namespace Telrarel.RDAM
 				return;
 			}
 			if (rngAdd == null) {
-				this.AddRange(0, RDAM_RangeOpt_Direction.UpperSide, inEx);
+				this.AddRange(new MZ_RANGE(0, MZ_RANGE.MaxValue), inEx);
 				return;
 			}
 
@@ -230,7 +230,7 @@ namespace Telrarel.RDAM
 
 			// For Include, isLastLowCase stays true until rngAdd is placed, so a range past every
 			// existing one is appended after the loop.
-			bool isLastLowCase = (inEx == RDAM_RangeOpt_InEx.Include) ? false : true;
+			bool isLastLowCase = (inEx == RDAM_RangeOpt_InEx.Include) ? true : false;
 			bool isLastHighCase = (inEx == RDAM_RangeOpt_InEx.Exclude) ? false : true;
 			bool isUpper = (inEx == RDAM_RangeOpt_InEx.Include) ? false : true;
 

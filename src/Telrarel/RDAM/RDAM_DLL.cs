@@ -24,7 +24,8 @@ namespace Telrarel.RDAM {
         TestConversionServer = 88,
         Any = 90,
         Unsupported = 98,
-        Unknown = 99
+        Unknown = 99,
+        None = 100
     }
 
     /// <summary>
