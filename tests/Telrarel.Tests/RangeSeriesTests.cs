@@ -6,11 +6,70 @@ namespace Telrarel.Tests
     public class RangeSeriesTests
     {
         [Fact]
-        public void IncludeIntoEmptySeries()
+        public void MzIncludeExcludeAndMerge()
         {
             var s = new MZ_RANGE_SERIES(new MZ_RANGE(100, 200));
-            Assert.Equal(1, s.Count);
-            Assert.Equal(100, s[0].Min);
+            Assert.False(s.IsSelectedNone);
+            s.AddRange(new MZ_RANGE(300, 400), RDAM_RangeOpt_InEx.Include);
+            s.AddRange(new MZ_RANGE(150, 320), RDAM_RangeOpt_InEx.Include);
+            Assert.Equal("100-400", Ranges(s));
+
+            s.AddRange(new MZ_RANGE(200, 250), RDAM_RangeOpt_InEx.Exclude);
+            Assert.Equal("100-200 250-400", Ranges(s));
+
+            var m = s.MergeRanges(new MZ_RANGE_SERIES(new MZ_RANGE(500, 600)), RDAM_RangeOpt_InEx.Include);
+            Assert.Equal("100-200 250-400 500-600", Ranges(m));
+            Assert.Equal("100-200 250-400", Ranges(s));
+            Assert.Null(new MZ_RANGE_SERIES(new MZ_RANGE(1, 2)).MergeRanges(new MZ_RANGE_SERIES(), RDAM_RangeOpt_InEx.Exclude));
+        }
+
+        [Fact]
+        public void MzBoundariesAndWholeNoneStates()
+        {
+            var whole = new MZ_RANGE_SERIES();
+            Assert.True(whole.IsSelectedWhole);
+            whole.AddRange(new MZ_RANGE(1, 2), RDAM_RangeOpt_InEx.Include);
+            Assert.True(whole.IsSelectedWhole);
+
+            var none = new MZ_RANGE_SERIES(true);
+            Assert.True(none.IsSelectedNone);
+            none.AddRange(new MZ_RANGE(1, 2), RDAM_RangeOpt_InEx.Exclude);
+            Assert.True(none.IsSelectedNone);
+
+            var below = new MZ_RANGE_SERIES(150, RDAM_RangeOpt_Direction.UpperSide);
+            Assert.False(below.HasMinBoundary);
+            Assert.True(below.HasMaxBoundary);
+            Assert.Equal(150, below[0].Max);
+
+            // A null range stands for everything from zero upward.
+            var all = new MZ_RANGE_SERIES(null, RDAM_RangeOpt_InEx.Include);
+            Assert.Equal(0, all[0].Min);
+            Assert.Equal(MZ_RANGE.MaxValue, all[0].Max);
+        }
+
+        [Fact]
+        public void RtIncludeExcludeKeepsMzSeries()
+        {
+            var s = new RT_RANGE_SERIES(new RT_RANGE(1, 5), new MZ_RANGE(100, 200), RDAM_RangeOpt_InEx.Include);
+            s.AddRange(new RT_RANGE(8, 10), RDAM_RangeOpt_InEx.Include);
+            Assert.Equal(2, s.Count);
+            Assert.Equal(8, s[1].RtRange.MinMin);
+            Assert.Equal(100, s[0].MzSeries[0].Min);
+
+            s.AddRange(new RT_RANGE(2, 3), RDAM_RangeOpt_InEx.Exclude);
+            Assert.Equal(3, s.Count);
+            Assert.Equal(2, s[0].RtRange.MaxMin);
+            Assert.Equal(3, s[1].RtRange.MinMin);
+
+            Assert.True(new RT_RANGE_SERIES().IsSelectedWhole);
+            Assert.True(new RT_RANGE_SERIES(true).IsSelectedNone);
+        }
+
+        static string Ranges(MZ_RANGE_SERIES s)
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            foreach (MZ_RANGE r in s) parts.Add(r.Min + "-" + r.Max);
+            return string.Join(" ", parts);
         }
     }
 }
