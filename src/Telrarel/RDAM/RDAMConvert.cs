@@ -203,7 +203,7 @@ namespace Telrarel.RDAM
                 } else if (result.IsWarning && total_ret.Severity == 0) {
                     total_ret.Severity = CONVERTER_STATUS_SEVERITY.Waring;
                 }
-                if (result.Status != CONVERTER_STATUS_VALUES.Ok) {
+                if (result.Status != ABFConverterResult.STATUS.Ok) {
                     total_ret.Status = total_ret.Status | CONVERTER_STATUS_VALUES.ConversionError;
                 }
                 // Messages from each source are joined with newlines in source order.

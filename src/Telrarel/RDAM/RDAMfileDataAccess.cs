@@ -123,6 +123,7 @@ namespace Telrarel.RDAM
                 // Measurement access is set up only in read mode. In write mode mesAcc stays null
                 // and GetMeasurement throws.
                 mesAcc = new RDAM_MeasurementAccess(this);
+                Measurements.mesAcc = mesAcc;
             }
         }
         public RDAMfileDataAccess(string file, bool isCreate, bool isReadOnly, RDAM_FILE_COMPAT compat, RDAM_FILE_COMPAT compatEnc)
