@@ -54,7 +54,8 @@ namespace Telrarel.Tests
                 for (int m = 0; m < measurements; m++)
                 {
                     WriteMeasurement(w, m);
-                    w.CompleteWriter();
+                    // separate files are completed one by one as the next function starts
+                    if (!opt.IsSeparateFiles() || m == measurements - 1) w.CompleteWriter();
                 }
             }
         }
