@@ -79,7 +79,7 @@ namespace Telrarel.RDAM
 		}
 
 		public MZ_RANGE_SERIES(MZ_RANGE mzRange, RDAM_RangeOpt_InEx inEx)
-			: this(true)
+			: this(inEx == RDAM_RangeOpt_InEx.Include)	// an include grows from nothing, an exclude cuts from the whole
 		{
 			this.AddRange(mzRange, inEx);
 		}

@@ -107,6 +107,8 @@ namespace Telrarel.RDAM
             // This clears the cached next length in the stream. Otherwise Read would trust a
             // length left over from the previous location.
             facc.ResetRead();
+            // A function starts with its element, whatever an earlier, unfinished scan left.
+            _readScan_firstRead = true;
         }
 
         /// <summary>
@@ -177,6 +179,8 @@ namespace Telrarel.RDAM
             if ((vd = facc.Read()) != null)
             {
                 RDAM_Spectrum rSpec = new RDAM_Spectrum(vd);
+                // The records after a spectrum are spectra, none of them a function element.
+                _readScan_firstRead = false;
                 return rSpec;
             }
             // Null means the stream was already at an end-of-section marker.

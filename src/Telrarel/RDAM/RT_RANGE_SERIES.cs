@@ -198,7 +198,7 @@ namespace Telrarel.RDAM
         /// <param name="rtRange">the range of R.T.</param>
         /// <param name="inEx">Include or Exclude</param>
         public RT_RANGE_SERIES(RT_RANGE rtRange, RDAM_RangeOpt_InEx inEx)
-            : this(true)
+            : this(inEx == RDAM_RangeOpt_InEx.Include) // an include grows from nothing, an exclude cuts from the whole
         {
             this.AddRange(rtRange, inEx);
         }
@@ -221,7 +221,7 @@ namespace Telrarel.RDAM
         /// <param name="mzRange">the range of M/Z</param>
         /// <param name="inEx">Include or Exclude</param>
         public RT_RANGE_SERIES(RT_RANGE rtRange, MZ_RANGE mzRange, RDAM_RangeOpt_InEx inEx)
-            : this(true)
+            : this(inEx == RDAM_RangeOpt_InEx.Include) // an include grows from nothing, an exclude cuts from the whole
         {
             this.AddRange(rtRange, mzRange, inEx);
         }
