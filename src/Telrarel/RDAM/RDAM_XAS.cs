@@ -336,9 +336,11 @@ namespace Telrarel.RDAM
             //write header only when it is not null, i.e.,there is header
             if (annotationImageWithName.Header != null)
             {
-                // Unlike Write, this adds no "#!XATyp:" prefix; the header is stored as given.
-                VL_Data xvl = new VL_Data((UInt32)(annotationImageWithName.Header.Length + 2));
-                xvl.PackData(annotationImageWithName.Header);
+                // As in Write, the prefix is added here and stripped again by TryToReadHeader, so
+                // a header read by ReadImageWhole is stored back the same way.
+                string header = xasHeaderString + annotationImageWithName.Header;
+                VL_Data xvl = new VL_Data((UInt32)(header.Length + 2));
+                xvl.PackData(header);
                 facc.Write(xvl);
             }
             // Image length plus 4 bytes, for the length field PackData writes with the bytes.
