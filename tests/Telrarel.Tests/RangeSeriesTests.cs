@@ -41,10 +41,9 @@ namespace Telrarel.Tests
             Assert.True(below.HasMaxBoundary);
             Assert.Equal(150, below[0].Max);
 
-            // A null range stands for everything from zero upward.
-            var all = new MZ_RANGE_SERIES(null, RDAM_RangeOpt_InEx.Include);
-            Assert.Equal(0, all[0].Min);
-            Assert.Equal(MZ_RANGE.MaxValue, all[0].Max);
+            // A null range stands for the whole m/z axis.
+            Assert.True(new MZ_RANGE_SERIES(null, RDAM_RangeOpt_InEx.Include).IsSelectedWhole);
+            Assert.True(new MZ_RANGE_SERIES(null, RDAM_RangeOpt_InEx.Exclude).IsSelectedNone);
         }
 
         [Fact]

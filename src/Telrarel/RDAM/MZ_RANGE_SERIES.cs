@@ -217,7 +217,9 @@ namespace Telrarel.RDAM
 				return;
 			}
 			if (rngAdd == null) {
-				this.AddRange(new MZ_RANGE(0, MZ_RANGE.MaxValue), inEx);
+				// m/z is never below zero, so this range is the whole axis.
+				this.IsSelectedWhole = (inEx == RDAM_RangeOpt_InEx.Include);
+				this.IsSelectedNone = (inEx == RDAM_RangeOpt_InEx.Exclude);
 				return;
 			}
 

@@ -112,7 +112,8 @@ namespace Telrarel.RDAM
 			// so it is created from a fully read header.
 			funcSet = new RDAM_FunctionSet(this);
 			Functions = new RDAM_FunctionCollection(funcSet);
-			DataProc = null;
+			// The processed data held in PDS, or null when the measurement has none.
+			DataProc = WholeProc_Sel();
 		}
 
 		/// <summary>
@@ -448,8 +449,9 @@ namespace Telrarel.RDAM
 					// Otherwise the original spectrum object is added as it is.
 					if (mzRng != null || minInt > 0)
 					{
+						// A processed spectrum outside the m/z range restricts to null.
 						sv = s.RestrictRange(mzRng, minInt);
-						prv.Add(sv);
+						if (sv != null) prv.Add(sv);
 					}
 					else
 					{
@@ -473,7 +475,7 @@ namespace Telrarel.RDAM
 				// Here RestrictRange is always called, even when mzRng is null, because
 				// summary-only output needs new spectra.
 				sv = s.RestrictRange(mzRng, minInt);
-				prv.Add(sv);
+				if (sv != null) prv.Add(sv);
 			}
 			return prv;
 		}

@@ -341,7 +341,7 @@ namespace Telrarel.RDAM
 			_actualWrite_PDSmarker();
 			// Clearing the saved position allows the next write_PDSmarker(verID) call.
 			_PDSmarker_fpos = -1;
-			facc.Seek(_PDSmarker_blockEnd, System.IO.SeekOrigin.End);
+			facc.Seek(_PDSmarker_blockEnd, System.IO.SeekOrigin.Begin);
 		}
 
 		private void _actualWrite_PDSmarker()

@@ -45,5 +45,29 @@ namespace Telrarel.RDAM
             BasePeak = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);
             TotalIon = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);
         }
+
+        /// <summary>
+        /// Up/down peak picking: keeps the local maxima of each spectrum of src (a peak stronger
+        /// than the one before it and at least as strong as the one after it, in m/z order) as
+        /// processed peaks of the given type.
+        /// </summary>
+        public RDAM_ScanProc(RDAM_Scan src, RDAM_PEAK_TYPE type)
+            : this(false)
+        {
+            foreach (RDAM_Spectrum spec in src.Scan)
+            {
+                RDAM_PEAK_RAW[] p = spec.Spect;
+                List<RDAM_PEAK_RAW> tops = new List<RDAM_PEAK_RAW>();
+                for (int i = 0; i < p.Length; i++)
+                {
+                    if ((i == 0 || p[i - 1].SigInt < p[i].SigInt) && (i == p.Length - 1 || p[i].SigInt >= p[i + 1].SigInt))
+                        tops.Add(p[i]);
+                }
+                RDAM_Spectrum picked = new RDAM_Spectrum(tops.Count, (int)spec.ScanNum, (int)spec.MsLevel, spec.Polarity, spec.RT);
+                for (int i = 0; i < tops.Count; i++) picked.UpdateSpecElem(i, tops[i].Mz, tops[i].SigInt);
+                picked.UpdateSpecElem_Complete();
+                Add(new RDAM_SpectrumProc(picked, type));
+            }
+        }
     }
 }
