@@ -106,7 +106,8 @@ namespace Telrarel.ABFCvt {
     /// when none exist, which the constructor turns into NotSupportedException.
     /// </summary>
     public static string GetServerProgPath( string serverProgName ) {
-      if( File.Exists( serverProgName ) ) return serverProgName;   // 普通はフルパスで指定されていないので
+      // The full path, since a bare name is looked up on PATH, not in the current folder, when started.
+      if( File.Exists( serverProgName ) ) return Path.GetFullPath( serverProgName );   // 普通はフルパスで指定されていないので
       string baseName = Path.GetFileName( serverProgName );
       // For "Conv.exe" this gives the subfolder name "Conv", so the second probe is
       // <appdir>\Conv\Conv.exe.

@@ -81,7 +81,7 @@ namespace Telrarel.RDAM
         {
             RDAM_OUTFILE_OPTIONS opt = RDAM_OUTFILE_OPTIONS.MultiMeasure | RDAM_OUTFILE_OPTIONS.Annotated;
             if (overwrite) {
-                opt |= RDAM_OUTFILE_OPTIONS.Overwrite | RDAM_OUTFILE_OPTIONS.Append;
+                opt |= RDAM_OUTFILE_OPTIONS.Overwrite;
             }
             return convert(srcPaths, destPath, opt);
         }
@@ -206,6 +206,8 @@ namespace Telrarel.RDAM
                 if (result.Status != ABFConverterResult.STATUS.Ok) {
                     total_ret.Status = total_ret.Status | CONVERTER_STATUS_VALUES.ConversionError;
                 }
+                // The sources after the first are appended to the same destination.
+                opt |= RDAM_OUTFILE_OPTIONS.Append;
                 // Messages from each source are joined with newlines in source order.
                 if (result.Message != null && result.Message != "") {
                     if (total_ret.Message != "") {

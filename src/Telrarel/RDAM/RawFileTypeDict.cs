@@ -47,7 +47,7 @@ static RAW_FILE_TYPE_ENT[] dict = {
     new RAW_FILE_TYPE_ENT( RawFileType.SlsNc, "", "SlsNc", ".nc", "Shoreline sci NetCDF file (*.nc)|*.nc", false, false,
                            "ABFCvtSvrNetCD.exe", "ABFCvtCDF", false ),
     new RAW_FILE_TYPE_ENT( RawFileType.TestConversionServer, "TestServer", "Test Conversion Server", ".pl", "Test conversion server (*.pl)|*.pl", false, false,
-                           "ABFCvtTestSvr.exe", "ABFCvtTest", false ),
+                           "ABFCvtTestSvr.exe", "ABFCvtTest", true ),
     new RAW_FILE_TYPE_ENT( RawFileType.Any, "", "Any file", "", "Any file(*.*)|*.*", false, false, null, null, false ),
     
     };
