@@ -148,7 +148,8 @@ namespace Telrarel.Tests
             bw.ProgressChanged += (s, e) => { lock (stages) stages.Add(((RDAM_CONVERT_PROCESS_STATUS)e.UserState).stage); };
             var withBw = new ABFCvtClientProc(RawFileType.TestConversionServer, bw, new RDAM_CONVERT_PROCESS_STATUS(a));
             Ok(withBw.ConvertOneToOne(a, Path.Combine(dir, "bw.abf"), false));
-            System.Threading.Thread.Sleep(200);
+            // progress arrives asynchronously
+            for (int i = 0; i < 100 && !stages.Contains(RDAM_CONVERT_PROCESS_STAGE.Completed); i++) System.Threading.Thread.Sleep(50);
             lock (stages)
             {
                 Assert.Contains(RDAM_CONVERT_PROCESS_STAGE.Started, stages);
@@ -156,9 +157,9 @@ namespace Telrarel.Tests
             }
 
             ABFConverterResult cancelled = null;
-            bw.DoWork += (s, e) => cancelled = withBw.ConvertOneToOne(b, Path.Combine(dir, "cancel.abf"), false);
+            // cancelled from the worker itself, once it runs
+            bw.DoWork += (s, e) => { bw.CancelAsync(); cancelled = withBw.ConvertOneToOne(b, Path.Combine(dir, "cancel.abf"), false); };
             bw.RunWorkerAsync();
-            bw.CancelAsync();
             while (bw.IsBusy) System.Threading.Thread.Sleep(50);
             Assert.True(cancelled.IsError, cancelled.Status + " " + cancelled.Message);
             Assert.Contains("Cancel requested", cancelled.Message);
