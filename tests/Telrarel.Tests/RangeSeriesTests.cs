@@ -60,6 +60,13 @@ namespace Telrarel.Tests
             Assert.Equal(2, s[0].RtRange.MaxMin);
             Assert.Equal(3, s[1].RtRange.MinMin);
 
+            // an exclude at construction cuts from the whole time axis
+            var ex = new RT_RANGE_SERIES(new RT_RANGE(2, 3), RDAM_RangeOpt_InEx.Exclude);
+            Assert.Equal(2, ex.Count);
+            Assert.Equal(2, ex[0].RtRange.MaxMin);
+            Assert.Equal(3, ex[1].RtRange.MinMin);
+            Assert.Equal("0-150 250-" + MZ_RANGE.MaxValue, Ranges(new MZ_RANGE_SERIES(new MZ_RANGE(150, 250), RDAM_RangeOpt_InEx.Exclude)));
+
             Assert.True(new RT_RANGE_SERIES().IsSelectedWhole);
             Assert.True(new RT_RANGE_SERIES(true).IsSelectedNone);
         }
