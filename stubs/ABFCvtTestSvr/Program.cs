@@ -92,6 +92,11 @@ namespace Telrarel.ABFCvtTestSvr
         {
             Program.Send("PRC", "STATUS", "Start");
             var measurements = new List<PeakList>();
+            if (inputs.Count > 1 && !Opt("MRGONE"))
+            {
+                Program.Send("ERR", "IVLDPRM", "Several inputs for one output need MRGONE");
+                inputs.Clear();
+            }
             foreach (string input in inputs)
             {
                 Program.Send("PRC", "INF", input);
