@@ -107,7 +107,7 @@ namespace Telrarel.ABFCvtTestSvr
                 }
                 try
                 {
-                    measurements.Add(PeakList.Parse(input, double.Parse(opts["CUTOFF"], CultureInfo.InvariantCulture)));
+                    measurements.Add(PeakList.Parse(input, double.Parse(opts["CUTOFF"], CultureInfo.CurrentCulture)));
                 }
                 catch (Exception e)
                 {

@@ -94,6 +94,8 @@ namespace Telrarel.Tests
                 Assert.Equal("3:2", scans(f1.RetrieveRange(rt, mz, new IntensityCutoff(), none, ABFMsPolarity.Positive)));
                 // excluded: outside 2-4 min (ends included) and outside m/z 50-250
                 Assert.Equal("1:1 2:1 4:1 5:1", scans(f1.RetrieveRange(rt, mz, new IntensityCutoff { Type = CutoffValueType.ND }, none, nc, false, true)));
+                // a relative cutoff refers to that same region, whose strongest peak is 5
+                Assert.Equal("1:1 2:1 4:1 5:1", scans(f1.RetrieveRange(rt, mz, new IntensityCutoff { Type = CutoffValueType.Relative, Value = 0.5 }, none, nc, false, true)));
                 RDAM_Scan sum = f1.RetrieveRange(rt, mz, new IntensityCutoff(), none, nc, true);
                 Assert.Null(sum.Scan);
                 Assert.Equal(3u, sum.Summary.NumSpectra);

@@ -81,6 +81,23 @@ namespace Telrarel.Tests
                 // peaks under half of their spectrum's strongest peak are left out
                 Assert.Equal(new[] { 300.0, 600 }, f.Measurements[0].Get_TIC(1).Select(p => p[3]));
 
+            // client and server share a culture that writes 12.5 as "12,5"
+            var commaOpts = new RDAMConvert();
+            commaOpts.OptionParameters["PercentIntensityCutoff"] = (float?)12.5f;
+            string comma = Path.Combine(dir, "comma.abf"), lcAll = Environment.GetEnvironmentVariable("LC_ALL");
+            var before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+            try { Ok(commaOpts.ConvertOneToOne(a, comma, false)); }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+                System.Threading.Thread.CurrentThread.CurrentCulture = before;
+                Environment.SetEnvironmentVariable("LC_ALL", lcAll);
+            }
+            using (IABFFile f = new ABFFile(comma))
+                Assert.Equal(new[] { 350.0, 600 }, f.Measurements[0].Get_TIC(1).Select(p => p[3]));
+
             string bad = Path.Combine(dir, "bad.pl");
             File.WriteAllText(bad, "F\t1\tMS\tx\nS\t1\tnot-a-time\t1\t+\t-\t1:1\n");
             r = cvt.ConvertOneToOne(bad, Path.Combine(dir, "bad.abf"), false);

@@ -106,9 +106,9 @@ namespace Telrarel.Tests
             {
                 RDAM_Measurement m = f.Measurements[0];
                 RDAM_Scan r = m.RetrieveRange(new RT_RANGE(1.09, 1.21), new MZ_RANGE(250, 350), RDAM_DATA_TYPE.RDAM_DATA_PROCESSED);
-                // scans 3 and 5 (RT 1.10, 1.20) keep their peak at 300; ScanNum of a restricted
-                // processed spectrum holds its peak count
+                // scans 3 and 5 (RT 1.10, 1.20) keep their peak at 300
                 Assert.Equal(new uint[] { 1, 1 }, r.Scan.Select(s => s.NumPeaks));
+                Assert.Equal(new uint[] { 3, 5 }, r.Scan.Select(s => s.ScanNum));
                 Assert.Equal(80, r.Summary.MaxIntensity);
                 RDAM_Scan cut = m.RetrieveRange(60.5, RDAM_DATA_TYPE.RDAM_DATA_PROCESSED);
                 Assert.Equal(2u, cut.Scan.Sum(s => s.NumPeaks));

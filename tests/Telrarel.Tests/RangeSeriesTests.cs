@@ -40,6 +40,10 @@ namespace Telrarel.Tests
             Assert.False(below.HasMinBoundary);
             Assert.True(below.HasMaxBoundary);
             Assert.Equal(150, below[0].Max);
+            Assert.Equal("500-" + MZ_RANGE.MaxValue, Ranges(new MZ_RANGE_SERIES(500, RDAM_RangeOpt_Direction.LowerSide)));
+            var cut = new MZ_RANGE_SERIES();
+            cut.AddRange(500, RDAM_RangeOpt_Direction.UpperSide, RDAM_RangeOpt_InEx.Exclude);
+            Assert.Equal("500-" + MZ_RANGE.MaxValue, Ranges(cut));
 
             // A null range stands for the whole m/z axis.
             Assert.True(new MZ_RANGE_SERIES(null, RDAM_RangeOpt_InEx.Include).IsSelectedWhole);
@@ -67,8 +71,26 @@ namespace Telrarel.Tests
             Assert.Equal(3, ex[1].RtRange.MinMin);
             Assert.Equal("0-150 250-" + MZ_RANGE.MaxValue, Ranges(new MZ_RANGE_SERIES(new MZ_RANGE(150, 250), RDAM_RangeOpt_InEx.Exclude)));
 
+            // boundaries mirror the m/z series: UpperSide selects up to it, LowerSide from it
+            var upTo = new RT_RANGE_SERIES(4, RDAM_RangeOpt_Direction.UpperSide);
+            Assert.Equal("0-4", Sections(upTo));
+            Assert.Equal("4-" + RT_RANGE.MaxMinValue, Sections(new RT_RANGE_SERIES(4, RDAM_RangeOpt_Direction.LowerSide)));
+
+            // touching sections with the same m/z series are joined, the first two included
+            var joined = new RT_RANGE_SERIES(new RT_RANGE(2, 5));
+            joined.AddRange(new RT_RANGE(8, 10), RDAM_RangeOpt_InEx.Include);
+            joined.AddRange(new RT_RANGE(4, 9), RDAM_RangeOpt_InEx.Include);
+            Assert.Equal("2-10", Sections(joined));
+
             Assert.True(new RT_RANGE_SERIES().IsSelectedWhole);
             Assert.True(new RT_RANGE_SERIES(true).IsSelectedNone);
+        }
+
+        static string Sections(RT_RANGE_SERIES s)
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            foreach (RT_RANGE_BOX b in s) parts.Add(b.RtRange.MinMin + "-" + b.RtRange.MaxMin);
+            return string.Join(" ", parts);
         }
 
         static string Ranges(MZ_RANGE_SERIES s)

@@ -106,6 +106,12 @@ namespace Telrarel.Tests
                 RDAM_Scan bySeries = fe.RetrieveRange_Raw(series, 0, 0, '\0', false, false, false);
                 Assert.Equal(new[] { "1:100", "5:300" }, bySeries.Scan.Select(x => x.ScanNum + ":" + x.BasePeakMz));
                 Assert.Empty(fe.RetrieveRange_Raw(new RT_RANGE_SERIES(true), 0, 0, '\0', false, false, false).Scan);
+
+                // past the function's last scan (RT 5) the search stays in the function
+                Assert.Equal(5u, fe.RT2Scan(9.0));
+                Assert.Empty(fe.RetrieveRange_Raw(new RT_RANGE(6, 7), null, 0, 0, '\0', false).Scan);
+                var beyondEnd = new RT_RANGE_SERIES(new RT_RANGE(2.5, 5.5), RDAM_RangeOpt_InEx.Exclude);
+                Assert.Equal(new uint[] { 1, 2 }, fe.RetrieveRange_Raw(beyondEnd, 0, 0, '\0', false, false, false).Scan.Select(x => x.ScanNum));
                 Assert.Throws<ArgumentException>(() => m.RetrieveRange(new MZ_RANGE(1, 2), RDAM_DATA_TYPE.RDAM_DATA_RAW, false));
             }
         }

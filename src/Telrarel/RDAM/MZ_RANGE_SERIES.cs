@@ -145,9 +145,9 @@ namespace Telrarel.RDAM
 				}
 			}
 
-			// Only Exclude with UpperSide needs a trailing boundary..MaxValue range appended after
+			// Only Include with LowerSide needs a trailing boundary..MaxValue range appended after
 			// the loop, unless the loop clears the flag.
-			bool isLastRng = ((inEx == RDAM_RangeOpt_InEx.Exclude) && (direction == RDAM_RangeOpt_Direction.UpperSide)) ? true : false;  // if NONE isLastRng=true else false;
+			bool isLastRng = ((inEx == RDAM_RangeOpt_InEx.Include) && (direction == RDAM_RangeOpt_Direction.LowerSide)) ? true : false;  // if NONE isLastRng=true else false;
 			foreach (MZ_RANGE rng in rngpLow) {
 				if (direction == RDAM_RangeOpt_Direction.UpperSide) {	// add upper ranges
 					if (inEx == RDAM_RangeOpt_InEx.Include) {

@@ -527,8 +527,9 @@ namespace Telrarel.RDAM
         private RDAM_Scan retrieveRangeRowSub(RDAM_Scan scanDataToBeRetrieved, RT_RANGE tmRng, MZ_RANGE_SERIES mzSeries, double minInt, uint msLevel,
             char polarity, bool summaryOnly, bool includeZero, bool isFlexibleCheckOfMsLevelPolarity)
         {
-            // The reader is positioned at the first matching entry at or after Min. ReadScan(true)
-            // then continues sequentially from that position.
+            // The reader is positioned at the first matching entry at or after Min, or at the
+            // function's last entry when Min is past it. ReadScan(true) then continues
+            // sequentially from that position.
             VLS_Ent vsEnt = rMes.caller.VLS.FindVLSent(FuncNo, tmRng.Min, msLevel, polarity);
             if (vsEnt != null)
             {
@@ -539,8 +540,9 @@ namespace Telrarel.RDAM
                 {
                     return scanDataToBeRetrieved;
                 }
-                retrieveSpectrumRangeFromSpectrum(scanDataToBeRetrieved, spec, mzSeries, minInt,
-                    msLevel, polarity, includeZero, isFlexibleCheckOfMsLevelPolarity);
+                if (spec.RT.CompareTo(tmRng.Min) >= 0)
+                    retrieveSpectrumRangeFromSpectrum(scanDataToBeRetrieved, spec, mzSeries, minInt,
+                        msLevel, polarity, includeZero, isFlexibleCheckOfMsLevelPolarity);
                 foreach (RDAM_Spectrum spec1 in rMes.caller.RDS.ReadScan(true))
                 {
                     if (spec1.RT.CompareTo(tmRng.Max) > 0)

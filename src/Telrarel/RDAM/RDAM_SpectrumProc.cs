@@ -331,8 +331,6 @@ namespace Telrarel.RDAM
                 if (rs.MinInt > spect[i].SigInt)
                     rs.MinInt = spect[i].SigInt;
             }
-            // ScanNum of the result is overwritten with the count of kept peaks.
-            rs.ScanNum = (uint)lst.Count;
             rs.spect = lst.ToArray();
             return rs;
         }

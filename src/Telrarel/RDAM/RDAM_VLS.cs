@@ -115,13 +115,13 @@ namespace Telrarel.RDAM
                 throw new ApplicationException("VLS data is not ready yet");
             }
             // With no exact match, the insertion point is used, i.e. the next later entry; past
-            // the end, the last entry. It is not checked that this entry belongs to funcNo.
+            // the end of funcNo's entries, its last entry.
             int ndx = vlsByRT.BinarySearch(new VLS_T2S(funcNo, rt));
             if (ndx < 0) {
                 ndx = ~ndx;
             }
-            if (ndx >= vlsByRT.Count) {
-                ndx = vlsByRT.Count - 1;
+            if (ndx >= vlsByRT.Count || vlsByRT[ndx].FuncNo != funcNo) {
+                ndx--;
             }
             return vlsByRT[ndx].ScanNum;
         }

@@ -352,10 +352,10 @@ namespace Telrarel.RDAM
                     this.hasMaxBoundary = true;
                 }
             }
-            // Only an upper-side include closes with a section that runs from the boundary to
-            // MaxMinValue; a lower-side include may set this value inside the loop instead.
+            // Only a lower-side include closes with a section that runs from the boundary to
+            // MaxMinValue; the loop may move its start to the end of a combined piece.
             double? boundaryWhenEqual = null;
-            if (inEx == RDAM_RangeOpt_InEx.Include && direction == RDAM_RangeOpt_Direction.UpperSide)
+            if (inEx == RDAM_RangeOpt_InEx.Include && direction == RDAM_RangeOpt_Direction.LowerSide)
                 boundaryWhenEqual = boundary;
             
             foreach (RT_RANGE_BOX eachRngBox in previous)
@@ -508,10 +508,10 @@ namespace Telrarel.RDAM
             {
                 if (previous[i].RtRange.MinMin != previous[i].RtRange.MaxMin)
                 {
-                    // The join relies on previous[i - 1] being the section that was last written,
-                    // which holds only while no zero-width section sits between them.
-                    if (1 < i && previous[i].RtRange.MinMin == previous[i - 1].RtRange.MaxMin
-                        && previous[i].MzSeries.Equals(previous[i - 1].MzSeries))
+                    // The join compares with the section that was last written, so a zero-width
+                    // section dropped between them does not hide it.
+                    if (0 < ranges.Count && previous[i].RtRange.MinMin == ranges[ranges.Count - 1].RtRange.MaxMin
+                        && previous[i].MzSeries.Equals(ranges[ranges.Count - 1].MzSeries))
                     {
                         ranges[ranges.Count - 1] = new RT_RANGE_BOX(
                             new RT_RANGE(ranges[ranges.Count - 1].RtRange.MinMin, previous[i].RtRange.MaxMin),
