@@ -112,6 +112,9 @@ namespace Telrarel.Tests
                 Assert.Empty(fe.RetrieveRange_Raw(new RT_RANGE(6, 7), null, 0, 0, '\0', false).Scan);
                 var beyondEnd = new RT_RANGE_SERIES(new RT_RANGE(2.5, 5.5), RDAM_RangeOpt_InEx.Exclude);
                 Assert.Equal(new uint[] { 1, 2 }, fe.RetrieveRange_Raw(beyondEnd, 0, 0, '\0', false, false, false).Scan.Select(x => x.ScanNum));
+                // function 1 holds no MS2 scan; the level (and level with polarity) search stays in it
+                Assert.Empty(fe.RetrieveRange_Raw(new RT_RANGE(1, 5), null, 0, 2, '\0', false).Scan);
+                Assert.Empty(fe.RetrieveRange_Raw(new RT_RANGE(1, 5), null, 0, 2, '+', false).Scan);
                 Assert.Throws<ArgumentException>(() => m.RetrieveRange(new MZ_RANGE(1, 2), RDAM_DATA_TYPE.RDAM_DATA_RAW, false));
             }
         }

@@ -279,14 +279,15 @@ namespace Telrarel.RDAM
 
         /// <summary>
         /// Scans forward from ndx, which is assumed to be non-negative; a negative ndx from a
-        /// failed search would be used as is. Falls back to the first real scan with level 0.
+        /// failed search would be used as is. Stays within the function of the entry at ndx, and
+        /// falls back to its first real scan with level 0.
         /// </summary>
         private VLS_Ent findVLSent_sub(int ndx, uint msLevel) {
             if (!VLSdataOK) {
                 throw new ApplicationException("VLS data is not ready yet");
             }
             int? firstNonNull = null;
-            for (int ndx2 = ndx; ndx2 < vlsList.Count; ndx2++) {
+            for (int ndx2 = ndx; ndx2 < vlsList.Count && vlsList[ndx2].FuncNo == vlsList[ndx].FuncNo; ndx2++) {
                 if (msLevel == vlsList[ndx2].MsLevel) {
                     return new VLS_Ent(vlsList[ndx2], ((uint)ndx2));
                 }
@@ -305,7 +306,7 @@ namespace Telrarel.RDAM
                 throw new ApplicationException("VLS data is not ready yet");
             }
             int? firstNonNull = null;
-            for (int ndx2 = ndx; ndx2 < vlsList.Count; ndx2++) {
+            for (int ndx2 = ndx; ndx2 < vlsList.Count && vlsList[ndx2].FuncNo == vlsList[ndx].FuncNo; ndx2++) {
                 if (msLevel == 0 && polarity == vlsList[ndx2].Polarity) {
                     return new VLS_Ent(vlsList[ndx2], ((uint)ndx2));
                 }
