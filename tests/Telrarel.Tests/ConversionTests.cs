@@ -158,7 +158,22 @@ namespace Telrarel.Tests
 
             ABFConverterResult missing = client.ConvertOneToOne(Path.Combine(dir, "none.pl"), Path.Combine(dir, "n.abf"), false);
             Assert.True(missing.IsError, missing.Status + " " + missing.Message);
-            Assert.Contains("not found", missing.Message);
+            Assert.Contains("Unable to find", missing.Message);
+            // a refused parameter stops the whole request before the server converts anything
+            string odd = Path.Combine(dir, "x.zzz"), refusedDir = Path.Combine(dir, "refused");
+            File.WriteAllText(odd, "");
+            Directory.CreateDirectory(refusedDir);
+            ABFConverterResult mismatch = client.ConvertOneToOneAsSameName(new[] { a, odd }, refusedDir, false);
+            Assert.True(mismatch.IsError && mismatch.Message.Contains("type mismatch"), mismatch.Status + " " + mismatch.Message);
+            Assert.Empty(Directory.GetFiles(refusedDir));
+            // a server that exits without opening its pipe is an error, with or without a worker
+            foreach (BackgroundWorker worker in new[] { null, new BackgroundWorker() })
+            {
+                var gone = new ABFCvtClientProc("Gone", "/bin/true", RawFileType.TestConversionServer, worker, new RDAM_CONVERT_PROCESS_STATUS(a));
+                var run = System.Threading.Tasks.Task.Run(() => gone.ConvertOneToOne(a, Path.Combine(dir, "gone.abf"), false));
+                Assert.True(run.Wait(20000), "the client waits for a server that has exited");
+                Assert.True(run.Result.IsError, run.Result.Status + " " + run.Result.Message);
+            }
 
             var bw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             var stages = new List<RDAM_CONVERT_PROCESS_STAGE>();

@@ -183,17 +183,21 @@ namespace Telrarel.ABFCvt {
     }
 
     /// <summary>
-    /// The result of checkParameters is overwritten by the next call, so a parameter error or
-    /// warning found there does not stop the server from starting and is not returned.
+    /// A parameter error found by checkParameters is returned without starting the server; its
+    /// warnings are added to the conversion's result.
     /// </summary>
     private ABFConverterResult requestConversion() {
       ABFConverterResult abfres = checkParameters();
       if( !SILENT ) Console.WriteLine( "[cc]checkParam: ret={0}\nMsg: {1}", abfres.Status, abfres.Message );
+      if( abfres.IsError ) return abfres;
+      ABFConverterResult paramRes = abfres;
       abfres = invokeCvtServerProcess();
       if( !SILENT ) Console.WriteLine( "[cc]invokeSvr: ret={0}\nMsg: {1}", abfres.Status, abfres.Message );
       if( abfres.IsError ) return abfres;
       abfres = clientProcessCaller();
       if( !SILENT ) Console.WriteLine( "[cc]clientCall: ret={0}\nMsg: {1}", abfres.Status, abfres.Message );
+      if( paramRes.IsWarning ) abfres.warning( paramRes.Message.TrimEnd() );
+      cvtServerProc.Dispose();
       return abfres;
     }
 
@@ -355,13 +359,13 @@ namespace Telrarel.ABFCvt {
           errorMessageInActualClientProcess = null;
           innerExceptionInActualClientProcess = null;
           converterThread = new Thread( actualClientProcessInDifferentThread );
-          converterThread.Start();
-          // Set after Start, so a worker that finishes very quickly can clear the flag before this
-          // line sets it again; the worker also sets it true itself on entry.
+          // Set before Start, so a worker that finishes very quickly clears it for good.
           conversionRunning = true;
+          converterThread.Start();
           while( conversionRunning ) {
             if( bkgndWkr.CancellationPending ) {
               converterThread.Abort();
+              if( !cvtServerProc.HasExited ) cvtServerProc.Kill();
               conversionRunning = false;
               if( !SILENT ) Console.WriteLine( "[cc]Cancel requested" );
               abfConverterResult.runtimeError( "Cancel requested" );
@@ -399,7 +403,7 @@ namespace Telrarel.ABFCvt {
       }
       catch( Exception ex ) {
         errorMessageInActualClientProcess = ex.Message;
-        innerExceptionInActualClientProcess = ex.InnerException;
+        innerExceptionInActualClientProcess = ex;
         conversionRunning = false;
         if( !SILENT ) Console.WriteLine( "Exception in actualClientProcessInDifferentThread;\n{0}", ex.Message );
       }
@@ -407,15 +411,20 @@ namespace Telrarel.ABFCvt {
 
     /// <summary>
     /// Listens until the server sends SVR TERM, the pipe closes (ReadLine returns null), or RDY
-    /// arrives with no session left. Connect waits with no timeout for the server to create the
-    /// pipe.
+    /// arrives with no session left. Connect waits for the server to create the pipe as long as
+    /// the server runs.
     /// </summary>
     private void actualClientProcess() {
       conversionRunning = true;
       if( !SILENT ) Console.WriteLine( "[cc]clientProcess started" );
       namedPipeClientStream = new NamedPipeClientStream( ".", PipeName, PipeDirection.InOut );
       using( namedPipeClientStream ) {
-        namedPipeClientStream.Connect();
+        while( true ) {
+          try { namedPipeClientStream.Connect( 500 ); break; }
+          catch( TimeoutException ) {
+            if( cvtServerProc.HasExited ) throw new IOException( "Conversion server exited before opening its pipe" );
+          }
+        }
         using( strmRdr = new StreamReader( namedPipeClientStream ) )
         using( strmWtr = new StreamWriter( namedPipeClientStream ) ) {
           strmWtr.AutoFlush = true;
