@@ -42,6 +42,8 @@ namespace Telrarel.Tests
             Assert.Equal(0, vd.RemainByte());
 
             Assert.Throws<InvalidOperationException>(() => { new VL_Data(4).UnpackData(out int x); });
+            // the string length prefix is 16 bits
+            Assert.Throws<ArgumentOutOfRangeException>(() => new VL_Data(70010).PackData(new string('a', 70000)));
         }
 
         [Fact]
@@ -78,7 +80,14 @@ namespace Telrarel.Tests
                     recs[1].UnpackData(); recs[1].UnpackData(out byte b);
                     Assert.Equal(4, b);
                     Assert.Null(f.Read());
+                    // read afresh at the end-of-section mark, it ends the section at once
+                    f.Seek(12, SeekOrigin.Begin);
+                    f.ResetRead();
+                    Assert.Null(f.Read());
                 }
+                File.WriteAllBytes(path, new byte[0]);
+                using (var f = new VLdata_File(path, FileMode.Open, true))
+                    Assert.Null(f.Read());
             }
             finally { File.Delete(path); }
         }

@@ -35,6 +35,13 @@ namespace Telrarel.Tests
                         if (bmp.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red++;
                 Assert.True(red > 50);
                 if (Environment.GetEnvironmentVariable("XIC_PNG") is string png) bmp.Save(png);
+
+                // equal intensities, here all zero, lie on the bottom line
+                var zero = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);
+                for (int i = 0; i < 4; i++) zero.Add(i + 1, i * 0.5, 300, 0);
+                g.Clear(Color.White);
+                new RDAM_XIC(zero).DrawGraph(g, new Size(120, 80), Color.Red);
+                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(60, 70).ToArgb());
             }
         }
     }

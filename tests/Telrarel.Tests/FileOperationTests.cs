@@ -86,6 +86,12 @@ namespace Telrarel.Tests
             RDAM_FilesOperation.DeleteMeasures(tgt, new List<int> { 0 });
             using (var f = new RDAMfileDataAccess(tgt, true))
                 Assert.Equal(new[] { "Sample2", "Sample0" }, Enumerable.Range(0, 2).Select(i => f.Measurements[i].SampleName));
+            // the only measurement of a file is deleted too
+            string one = Path.Combine(dir, "one.abf");
+            RDAM_FilesOperation.AppendFile(one, single);
+            RDAM_FilesOperation.DeleteMeasures(one, new List<int> { 0 });
+            using (var f = new RDAMfileDataAccess(one, true))
+                Assert.Equal(0, f.Measurements.Count);
 
             string annotSrc = Path.Combine(dir, "annotSrc.abf");
             using (var w = new RDAMConvert_Writer(annotSrc, RDAM_OUTFILE_OPTIONS.MultiMeasure | RDAM_OUTFILE_OPTIONS.Annotated))
@@ -128,6 +134,11 @@ namespace Telrarel.Tests
             }
             using (var f = new RDAMfileDataAccess(annot, true))
                 Assert.Equal(RDAM_FILE_COMPAT.RDAM_FILE_COMPAT_MR_V1, f.RDAMcompat);
+
+            // after a file with more measurement slots, a new file gets the default slots again
+            RDAM_MMH.MaxCount = 2000;
+            try { RDAMfileDataAccess.CreateMultiMeasurementFile(Path.Combine(dir, "after.abf")); }
+            finally { RDAM_MMH.MaxCount = RDAM_MMH.DefaultMaxCount; }
         }
     }
 }

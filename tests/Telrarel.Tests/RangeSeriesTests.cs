@@ -21,6 +21,9 @@ namespace Telrarel.Tests
             Assert.Equal("100-200 250-400 500-600", Ranges(m));
             Assert.Equal("100-200 250-400", Ranges(s));
             Assert.Null(new MZ_RANGE_SERIES(new MZ_RANGE(1, 2)).MergeRanges(new MZ_RANGE_SERIES(), RDAM_RangeOpt_InEx.Exclude));
+            // a series that selects nothing adds and takes away nothing
+            Assert.Equal("1-2", Ranges(new MZ_RANGE_SERIES(new MZ_RANGE(1, 2)).MergeRanges(new MZ_RANGE_SERIES(true), RDAM_RangeOpt_InEx.Include)));
+            Assert.Equal("1-2", Ranges(new MZ_RANGE_SERIES(new MZ_RANGE(1, 2)).MergeRanges(new MZ_RANGE_SERIES(true), RDAM_RangeOpt_InEx.Exclude)));
         }
 
         [Fact]
@@ -81,6 +84,12 @@ namespace Telrarel.Tests
             joined.AddRange(new RT_RANGE(8, 10), RDAM_RangeOpt_InEx.Include);
             joined.AddRange(new RT_RANGE(4, 9), RDAM_RangeOpt_InEx.Include);
             Assert.Equal("2-10", Sections(joined));
+            // an include across two sections with their own m/z series keeps its own between them
+            var two = new RT_RANGE_SERIES(new RT_RANGE(2, 5), new MZ_RANGE(100, 200), RDAM_RangeOpt_InEx.Include);
+            two.AddRange(new RT_RANGE(8, 10), new MZ_RANGE_SERIES(new MZ_RANGE(300, 400)), RDAM_RangeOpt_InEx.Include);
+            two.AddRange(new RT_RANGE(4, 9), new MZ_RANGE_SERIES(new MZ_RANGE(500, 600)), RDAM_RangeOpt_InEx.Include);
+            Assert.Equal("2-4 4-5 5-8 8-9 9-10", Sections(two));
+            Assert.Equal("500-600", Ranges(two[2].MzSeries));
 
             Assert.True(new RT_RANGE_SERIES().IsSelectedWhole);
             Assert.True(new RT_RANGE_SERIES(true).IsSelectedNone);

@@ -35,6 +35,15 @@ namespace Telrarel.Tests
             Assert.True(dict.IsAvailable(RawFileType.ThermoRaw));
             Assert.Throws<System.ArgumentException>(() => dict.setAvailable(RawFileType.Any, true));
             dict.setAvailable(RawFileType.WatersRaw, true);
+
+            // a disabled type is unknown unless disabled types are asked for, cached or not, folder or file
+            Assert.Equal(RawFileType.TestConversionServer, dict.CheckType_RawType(pl, true));
+            dict.setAvailable(RawFileType.TestConversionServer, false);
+            dict.setAvailable(RawFileType.AgilentD, false);
+            Assert.Equal(RawFileType.Unknown, dict.CheckType_RawType(pl, false));
+            Assert.Equal(RawFileType.Unknown, dict.CheckType_RawType(agilent, false));
+            Assert.Equal(RawFileType.AgilentD, dict.CheckType_RawType(agilent, true));
+            dict.setAllAvailable();
         }
 
         [Fact]
@@ -47,6 +56,8 @@ namespace Telrarel.Tests
             Assert.Equal(2.5, ((MZ_RANGE)xds.Read(bin, typeof(MZ_RANGE), true)).Max);
             Assert.Contains("<Max>4</Max>", System.Text.Encoding.UTF8.GetString(txt));
             Assert.Equal(4, ((MZ_RANGE)xds.Read(txt, typeof(MZ_RANGE), false)).Max);
+            xds.Write(out byte[] big, new string('x', 20000), true);
+            Assert.Equal(20000, ((string)xds.Read(big, typeof(string), true)).Length);
 
             var ms = new MemoryStream();
             xds.Write(ms, new RT_RANGE(1, 9), true);

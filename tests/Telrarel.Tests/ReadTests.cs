@@ -94,6 +94,17 @@ namespace Telrarel.Tests
                 Assert.Null(sum.Scan);
                 Assert.Equal(5u, sum.Summary.NumSpectra);
                 Assert.Equal(50, sum.Summary.MaxIntensity);
+                var sumCopy = new RDAM_ScanRaw((RDAM_ScanRaw)sum);
+                Assert.Null(sumCopy.Scan);
+                Assert.Equal(5u, sumCopy.Summary.NumSpectra);
+
+                // a scan read by number continues with the next one
+                RDAM_RDS rds = m.caller.RDS;
+                Assert.Equal(1u, rds.ReadSpec(m.caller.VLS.GetVLSent(1, 1u).FPos).ScanNum);
+                Assert.Equal(2u, rds.ReadScan(false).First().ScanNum);
+                // a scan number past the last one gives the last, with a level or polarity too
+                Assert.Equal(3u, m.caller.VLS.FindVLSent(3, 99u, 1).ScanNum);
+                Assert.Equal(3u, m.caller.VLS.FindVLSent(3, 99u, 1, '+').ScanNum);
 
                 RDAM_FunctionElem fe = m.Functions[0];
                 RDAM_Scan ex = fe.RetrieveRange_Raw(new RT_RANGE(2, 4), new MZ_RANGE(150, 250), 0, 0, '\0', false, false, true, false);

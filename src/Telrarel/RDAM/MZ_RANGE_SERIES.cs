@@ -356,6 +356,10 @@ namespace Telrarel.RDAM
 			if ((this.IsSelectedNone == true) && (inEx == RDAM_RangeOpt_InEx.Exclude)) {
 				return ret;
 			}
+			// An added series that selects nothing changes nothing, either way.
+			if (rngSrsAdd.IsSelectedNone) {
+				return ret;
+			}
 
 			if ((this.IsSelectedWhole == true) && (inEx == RDAM_RangeOpt_InEx.Exclude)) {
 				ret.ranges.Add(new MZ_RANGE(MZ_RANGE.MinValue, MZ_RANGE.MaxValue));

@@ -138,7 +138,10 @@ namespace Telrarel.RDAM
                 return e.RetVal;
             }
 
-            catch (ApplicationException) {
+            catch (ApplicationException e) {
+                total_ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
+                total_ret.Status   = total_ret.Status | CONVERTER_STATUS_VALUES.ConversionError;
+                total_ret.Message  = e.Message;
                 return total_ret;
             }
             // File checking was finished
@@ -540,7 +543,9 @@ namespace Telrarel.RDAM
                     for (int srcAccRank = 0; srcAccRank < ary.Rank; srcAccRank++) {
                         index += strNdxBase[srcAccRank] * accNdx[srcAccRank];
                     }
-                    data.SetValue(ary.GetValue(accNdx), index);
+                    // A nested array is wrapped as in the rank-1 case.
+                    object cell = ary.GetValue(accNdx);
+                    data.SetValue(cell is System.Array ? new XDS_MudArray((System.Array)cell) : cell, index);
 
                 } else { // accDim < rank - 1, go deep
                     mudAryNdxXpndSet(ary, accNdx, accDim + 1, strNdxBase);

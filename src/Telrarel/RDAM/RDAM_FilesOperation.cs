@@ -94,9 +94,9 @@ namespace Telrarel.RDAM
 				}
 
 				RDAM_MeasurementAccess rdMesAcc = new RDAM_MeasurementAccess(rdAddFile);
-				// A single-measurement source is always copied whole; the omit list is not
-				// consulted on this path.
-				if (rdAddFile.CountMeasurements == 1) {
+				// A single-measurement source with nothing to omit is copied whole; otherwise the
+				// loop below skips the omitted measurements.
+				if (rdAddFile.CountMeasurements == 1 && omitList.Count == 0) {
 					RDAM_Measurement rm = rdMesAcc.Get(0);
 					// writing the single measurement into the tgtFile
 					writeMeasurement(tgtFile, rm, annotImg);

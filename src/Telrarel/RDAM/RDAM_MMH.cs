@@ -33,8 +33,8 @@ namespace Telrarel.RDAM
         internal const int DefaultMaxCount = 1000;
 
         /// <summary>
-        /// This is static, so growing it for one file changes the limit and block size for every
-        /// RDAM_MMH that comes after.
+        /// Static: each new block sets it to its own slot count, and Read to the count of the file
+        /// read.
         /// </summary>
         internal static int MaxCount = DefaultMaxCount;
         public int Count { get { return headersList.Count; } }
@@ -59,6 +59,8 @@ namespace Telrarel.RDAM
                 MaxCount = maxCnt;
                 change_len_MMH();
             }
+            else
+                MaxCount = DefaultMaxCount;
             // Created after any change to len, so the buffer matches the final block size.
             img = new Byte[len];
 

@@ -132,7 +132,7 @@ namespace Telrarel.RDAM
 				if (vc.DatLen == 4) {
 					byte[] img = vc.Image;
 					byte[] dat = new byte[] { 0, 0, 0, 0 };     // DataLength is not same as string length
-					if (img == dat) {
+					if (BitConverter.ToInt32(img, 4) == BitConverter.ToInt32(dat, 0)) {
 						yield break;
 					}
 				}

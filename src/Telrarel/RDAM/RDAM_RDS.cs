@@ -170,14 +170,15 @@ namespace Telrarel.RDAM
             if (fpos < 0 || fpos > facc.Length)
                 throw new ArgumentOutOfRangeException(string.Format("fpos {0} exceeds the range", fpos));
             facc.Seek(fpos, SeekOrigin.Begin);
-            // Sets the expected position so that a following ReadScan(false) at this spot is
-            // accepted.
             fpos_curr_RDS = facc.Position;
             facc.ResetRead();
 
             VL_Data vd;
             if ((vd = facc.Read()) != null)
             {
+                // Moves the expected position past the spectrum, so a following ReadScan(false)
+                // continues with the next record.
+                fpos_curr_RDS = facc.Position;
                 RDAM_Spectrum rSpec = new RDAM_Spectrum(vd);
                 // The records after a spectrum are spectra, none of them a function element.
                 _readScan_firstRead = false;

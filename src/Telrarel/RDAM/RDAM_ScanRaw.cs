@@ -24,9 +24,11 @@ namespace Telrarel.RDAM
 		/// </summary>
 		public RDAM_ScanRaw(RDAM_ScanRaw src) {
 			this.parentFunc = src.parentFunc;
-			this.Scan = new List<RDAM_Spectrum>();
-			foreach (RDAM_Spectrum spc in src.Scan)
-				this.Scan.Add(new RDAM_Spectrum(spc));
+			// A summary-only scan has no spectrum list, and its copy has none either.
+			this.Scan = src.SummaryOnly ? null : new List<RDAM_Spectrum>();
+			if (!src.SummaryOnly)
+				foreach (RDAM_Spectrum spc in src.Scan)
+					this.Scan.Add(new RDAM_Spectrum(spc));
 			this.SummaryOnly = src.SummaryOnly;
 			this.Summary = new RDAM_DATA_RANGE(src.Summary);
 			this.BasePeak = new RDAM_MassChro(src.BasePeak);
@@ -40,9 +42,11 @@ namespace Telrarel.RDAM
 		public RDAM_ScanRaw(RDAM_ScanRaw src, bool dummy) {
 			// src information for this constructor is a minimum info
 			this.parentFunc = src.parentFunc;
-			this.Scan = new List<RDAM_Spectrum>();
-			foreach (RDAM_Spectrum spc in src.Scan)
-				this.Scan.Add(new RDAM_Spectrum(spc));
+			// A summary-only scan has no spectrum list, and its copy has none either.
+			this.Scan = src.SummaryOnly ? null : new List<RDAM_Spectrum>();
+			if (!src.SummaryOnly)
+				foreach (RDAM_Spectrum spc in src.Scan)
+					this.Scan.Add(new RDAM_Spectrum(spc));
 			this.SummaryOnly = src.SummaryOnly;
 			this.Summary = new RDAM_DATA_RANGE();
 			this.BasePeak = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);

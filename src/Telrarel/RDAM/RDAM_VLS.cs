@@ -278,14 +278,15 @@ namespace Telrarel.RDAM
         }
 
         /// <summary>
-        /// Scans forward from ndx, which is assumed to be non-negative; a negative ndx from a
-        /// failed search would be used as is. Stays within the function of the entry at ndx, and
-        /// falls back to its first real scan with level 0.
+        /// Scans forward from ndx; with no exact match it starts at the next entry, or the last
+        /// one past the end, as findVLSent_sub(ndx) does. Stays within the function of the entry
+        /// at ndx, and falls back to its first real scan with level 0.
         /// </summary>
         private VLS_Ent findVLSent_sub(int ndx, uint msLevel) {
             if (!VLSdataOK) {
                 throw new ApplicationException("VLS data is not ready yet");
             }
+            if (ndx < 0) ndx = Math.Min(~ndx, vlsList.Count - 1);
             int? firstNonNull = null;
             for (int ndx2 = ndx; ndx2 < vlsList.Count && vlsList[ndx2].FuncNo == vlsList[ndx].FuncNo; ndx2++) {
                 if (msLevel == vlsList[ndx2].MsLevel) {
@@ -305,6 +306,7 @@ namespace Telrarel.RDAM
             if (!VLSdataOK) {
                 throw new ApplicationException("VLS data is not ready yet");
             }
+            if (ndx < 0) ndx = Math.Min(~ndx, vlsList.Count - 1);
             int? firstNonNull = null;
             for (int ndx2 = ndx; ndx2 < vlsList.Count && vlsList[ndx2].FuncNo == vlsList[ndx].FuncNo; ndx2++) {
                 if (msLevel == 0 && polarity == vlsList[ndx2].Polarity) {

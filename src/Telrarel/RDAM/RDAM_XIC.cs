@@ -141,7 +141,7 @@ namespace Telrarel.RDAM
 			if (num == 0)
 				return res;
 			// Sentinels cover any real data; explicit min or max override the data range. Equal
-			// min and max give a zero divisor.
+			// min and max put every point at start.
 			double dMin = 9e99, dMax = -9e99;
 			for (int i = 0; i < num; i++) {
 				if (dMin > x[i]) dMin = x[i];
@@ -150,7 +150,7 @@ namespace Telrarel.RDAM
 			dMin = min ?? dMin;
 			dMax = max ?? dMax;
 			for (int i = 0; i < num; i++)
-				res[i] = (int)Math.Floor(start + (end - start) * (x[i] - dMin) / (dMax - dMin));
+				res[i] = (int)Math.Floor(start + (end - start) * (dMax > dMin ? (x[i] - dMin) / (dMax - dMin) : 0));
 			return res;
 		}
 		/// <summary>
@@ -170,7 +170,7 @@ namespace Telrarel.RDAM
 			dMin = min ?? dMin;
 			dMax = max ?? dMax;
 			for (int i = 0; i < num; i++)
-				res[i] = (int)Math.Floor(end - (end - start) * (y[i] - dMin) / (dMax - dMin));
+				res[i] = (int)Math.Floor(end - (end - start) * (dMax > dMin ? (y[i] - dMin) / (dMax - dMin) : 0));
 			return res;
 		}
 		public struct RT_INT {

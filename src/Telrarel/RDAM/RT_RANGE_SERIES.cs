@@ -664,7 +664,7 @@ namespace Telrarel.RDAM
                         {
                             RT_RANGE_BOX preRb = ranges[ranges.Count - 1];
                             ranges[ranges.Count - 1] = new RT_RANGE_BOX(new RT_RANGE(preRb.RtRange.MinMin, eachRngBox.RtRange.MinMin),
-                                eachRngBox.MzSeries);
+                                preRb.MzSeries);
                             if (mzMixed != null)
                                 ranges.Add(new RT_RANGE_BOX(new RT_RANGE(eachRngBox.RtRange.MinMin, rngAdd.MaxMin), mzMixed));
                             ranges.Add(new RT_RANGE_BOX(new RT_RANGE(rngAdd.MaxMin, eachRngBox.RtRange.MaxMin), eachRngBox.MzSeries));

@@ -77,6 +77,11 @@ static string lastCheckedFile = "";
 static RAW_FILE_TYPE_ENT lastCheckedType = unknown;
 
 /// <summary>
+/// The includeUnsupported flag of the check that gave <see cref="lastCheckedType"/>
+/// </summary>
+static bool lastCheckedIncludeUnsupported;
+
+/// <summary>
 /// Used to get a dictionary ent that has a specified maker name, 
 /// used internally to tell the makers of ".d" folders apart.
 /// </summary>
@@ -307,6 +312,7 @@ internal RAW_FILE_TYPE_ENT checkType(string filePath, bool includeUnsupported) {
     // The cache key is stored before detection, so if GetAttributes throws afterwards,
     // lastCheckedType still holds the previous file's type.
     lastCheckedFile = filePath;
+    lastCheckedIncludeUnsupported = includeUnsupported;
 
     // Lower-casing lets ".RAW" match the ".raw" entries; the extensions in the array are all lower
     // case.
@@ -326,8 +332,8 @@ internal RAW_FILE_TYPE_ENT checkType(string filePath, bool includeUnsupported) {
         } else {
           type = getByMakerName("Bruker");
         }
-        // This branch ignores IsAvailabe, so a disabled Agilent or Bruker type is still returned
-        // even when includeUnsupported is false.
+        // As in the loop below, a disabled type gives unknown unless includeUnsupported is set.
+        if (!includeUnsupported && !type.IsAvailabe) type = unknown;
         lastCheckedType = type;
         if (!includeUnsupported) {
           checkActualAvailabilityOfTheType(type);
@@ -364,10 +370,8 @@ internal RAW_FILE_TYPE_ENT checkType(string filePath, bool includeUnsupported) {
 /// <param name="includeUnsupported">whether or not unsupported types should be included in search</param>
 /// <returns><see cref="Telrarel.RDAM.RawFileType"/></returns>
 public RawFileType CheckType_RawType(string filePath, bool includeUnsupported) {
-  // The cache is static and keyed only on the path, so includeUnsupported is ignored on a hit; a
-  // type cached by a call that included unsupported types can be returned to a later call that
-  // excludes them.
-  if (filePath == lastCheckedFile) {
+  // The cache is static and keyed on the path and includeUnsupported.
+  if (filePath == lastCheckedFile && includeUnsupported == lastCheckedIncludeUnsupported) {
     return lastCheckedType.RawFileType;
   }
   

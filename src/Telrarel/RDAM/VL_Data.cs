@@ -135,7 +135,9 @@ namespace Telrarel.RDAM
 		/// <param name="enc">encoding of the string</param>
 		public void PackData(String str, Encoding enc) {
 			Byte[] str_byte = enc.GetBytes(str);
-			// String prefix is UInt16, so encoded strings over 65535 bytes get a truncated length.
+			// String prefix is UInt16, so an encoded string over 65535 bytes cannot be packed.
+			if (str_byte.Length > UInt16.MaxValue)
+				throw new ArgumentOutOfRangeException("str", "encoded string is too long");
 			Byte[] len_data = BitConverter.GetBytes((UInt16)str_byte.Length);
 			this.PackData(len_data);
 			this.PackData(str_byte);

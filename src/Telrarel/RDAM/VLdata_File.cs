@@ -86,6 +86,8 @@ namespace Telrarel.RDAM
                 b = new byte[4];
                 base.Read(b, 0, b.Length);
                 nextLen = BitConverter.ToUInt32(b, 0);
+                if (nextLen == 0) // EOS, or nothing left to read
+                    return null;
             }
 
             // now read the bytes

@@ -149,9 +149,9 @@ public class XtraDataSerializer {
     object obj = null;
     DataContractSerializer deser = new DataContractSerializer(objType);
     if (isBinary) {
-      // Default quotas and no shared dictionary; the reader has to match the plain
-      // CreateBinaryWriter call used by Write.
-      XmlDictionaryReader reader = XmlDictionaryReader.CreateBinaryReader(mstream, null, new XmlDictionaryReaderQuotas());
+      // Maximal quotas, as text mode has, and no shared dictionary; the reader has to match the
+      // plain CreateBinaryWriter call used by Write.
+      XmlDictionaryReader reader = XmlDictionaryReader.CreateBinaryReader(mstream, null, XmlDictionaryReaderQuotas.Max);
       obj = deser.ReadObject(reader);
     } else {
       obj = deser.ReadObject(mstream);
