@@ -96,6 +96,8 @@ namespace Telrarel.Tests
                 Assert.Equal("1:1 2:1 4:1 5:1", scans(f1.RetrieveRange(rt, mz, new IntensityCutoff { Type = CutoffValueType.ND }, none, nc, false, true)));
                 // a relative cutoff refers to that same region, whose strongest peak is 5
                 Assert.Equal("1:1 2:1 4:1 5:1", scans(f1.RetrieveRange(rt, mz, new IntensityCutoff { Type = CutoffValueType.Relative, Value = 0.5 }, none, nc, false, true)));
+                // with no RT range, every spectrum outside m/z 50-250, whose strongest peak is 5
+                Assert.Equal("1:1 2:1 3:1 4:1 5:1", scans(f1.RetrieveRange((RtRange)null, mz, new IntensityCutoff { Type = CutoffValueType.Relative, Value = 0.5 }, none, nc, false, true)));
                 RDAM_Scan sum = f1.RetrieveRange(rt, mz, new IntensityCutoff(), none, nc, true);
                 Assert.Null(sum.Scan);
                 Assert.Equal(3u, sum.Summary.NumSpectra);

@@ -42,6 +42,10 @@ namespace Telrarel.Tests
                 g.Clear(Color.White);
                 new RDAM_XIC(zero).DrawGraph(g, new Size(120, 80), Color.Red);
                 Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(60, 70).ToArgb());
+                // a single point makes no line, only the frame
+                var one = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);
+                one.Add(1, 0.5, 300, 10);
+                new RDAM_XIC(one).DrawGraph(g, new Size(120, 80), Color.Red);
             }
         }
     }

@@ -134,6 +134,8 @@ namespace Telrarel.Tests
             CONVERTER_STATUS_RETVAL warn = cvt.CheckFiles(a, Path.Combine(dir, "nodir", "new.abf"), mm);
             Assert.Equal(CONVERTER_STATUS_VALUES.DstNotFound, warn.Status);
             Assert.True(warn.Severity.IsWarning() && !warn.Severity.IsError());
+            // converting into a folder reports its result too
+            Assert.True(cvt.convert(Path.Combine(dir, "no.pl"), dir, "abf", mm).Status.IsSrcFileNotFound());
         }
 
         [Fact]

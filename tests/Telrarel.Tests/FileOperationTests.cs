@@ -23,6 +23,9 @@ namespace Telrarel.Tests
                 f.WriteAnnotation("Normal", new MZ_RANGE(1, 2), false);
                 Assert.Equal("Normal", f.TryToReadAnnotationHeader());
                 Assert.Equal(2, ((MZ_RANGE)f.ReadAnnotation(typeof(MZ_RANGE), false)).Max);
+                AnnotationImageWithName withHeader = f.ReadAnnotImageWhole();
+                Assert.Equal("Normal", withHeader.Header);
+                Assert.Equal(2, ((MZ_RANGE)new XtraDataSerializer().Read(withHeader.Image, typeof(MZ_RANGE), false)).Max);
 
                 f.UpdateAnnotation("Normal", new MZ_RANGE(3, 4), true);
                 Assert.Equal(4, ((MZ_RANGE)f.ReadAnnotation(typeof(MZ_RANGE), true)).Max);
@@ -134,6 +137,11 @@ namespace Telrarel.Tests
             }
             using (var f = new RDAMfileDataAccess(annot, true))
                 Assert.Equal(RDAM_FILE_COMPAT.RDAM_FILE_COMPAT_MR_V1, f.RDAMcompat);
+
+            // OpenOrCreate writes a new file's layout
+            string orNew = Path.Combine(dir, "orNew.abf");
+            using (new RDAMfileDataAccess(orNew, FileMode.OpenOrCreate, RDAM_FILE_COMPAT.RDAM_FILE_COMPAT_MR_V1)) { }
+            Assert.True(RDAMfileDataAccess.IsRDAM_MultiMeasure(orNew));
 
             // after a file with more measurement slots, a new file gets the default slots again
             RDAM_MMH.MaxCount = 2000;

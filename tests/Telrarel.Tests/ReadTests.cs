@@ -111,6 +111,10 @@ namespace Telrarel.Tests
                 // both passes (0..2 and 4..) take their ends inclusively
                 Assert.Equal(new uint[] { 1, 2, 4, 5 }, ex.Scan.Select(x => x.ScanNum));
                 Assert.True(ex.Scan.All(x => x.Spect.All(p => p.Mz != 200)));
+                // without a time range the m/z range is excluded all the same
+                RDAM_Scan allEx = fe.RetrieveRange_Raw(null, new MZ_RANGE(150, 250), 0, 0, '\0', false, false, true, false);
+                Assert.Equal(5, allEx.Scan.Count);
+                Assert.True(allEx.Scan.All(x => x.Spect.All(p => p.Mz != 200)));
 
                 var series = new RT_RANGE_SERIES(new RT_RANGE(0.5, 1.5), new MZ_RANGE(90, 110), RDAM_RangeOpt_InEx.Include);
                 series.AddRange(new RT_RANGE(4.5, 5.5), new MZ_RANGE(290, 310), RDAM_RangeOpt_InEx.Include);

@@ -221,7 +221,7 @@ namespace Telrarel.RDAM
             }
             return total_ret;
         }
-        internal void convert(string srcPath, string destFolder, string rdamExtension, RDAM_OUTFILE_OPTIONS opt)
+        internal CONVERTER_STATUS_RETVAL convert(string srcPath, string destFolder, string rdamExtension, RDAM_OUTFILE_OPTIONS opt)
         {
             if (srcPath == null || srcPath == "") {
                 throw new ArgumentException("srcPath is not specified");
@@ -240,7 +240,7 @@ namespace Telrarel.RDAM
             // For example, source "D:\d\run1.raw" with folder null and extension "rdam" gives
             // "D:\d\run1.rdam".
             string destPath = System.IO.Path.Combine(destFolder, System.IO.Path.GetFileNameWithoutExtension(srcPath)) + rdamExtension;
-            convert(srcPath, destPath, opt);
+            return convert(srcPath, destPath, opt);
         }
         private CONVERTER_STATUS_RETVAL checkFilePaths(string srcPath, string destPath, RDAM_OUTFILE_OPTIONS outOpt)
         {

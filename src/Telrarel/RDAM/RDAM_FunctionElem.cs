@@ -487,11 +487,11 @@ namespace Telrarel.RDAM
         public RDAM_Scan RetrieveRange_Raw(RT_RANGE tmRng, MZ_RANGE mzRng, double minInt, uint msLevel,
             char polarity, bool summaryOnly, bool includeZero, bool isRangeExcluded, bool isFlexibleCheckOfMsLevelPolarity)
         {
-            // Without a time range, the whole function is scanned. In that case includeZero,
-            // isRangeExcluded and the flexible check are not passed on.
+            // Without a time range, the whole function is scanned with the same options.
             if (tmRng == null)
             {
-                return RetrieveRange_Raw(mzRng, minInt, msLevel, polarity, summaryOnly);
+                return RetrieveRange_Raw(mzRng, minInt, msLevel, polarity, summaryOnly, includeZero, isRangeExcluded,
+                    isFlexibleCheckOfMsLevelPolarity);
             }
 
             RDAM_Scan scanDataToBeRetrieved = new RDAM_ScanRaw(this, summaryOnly);

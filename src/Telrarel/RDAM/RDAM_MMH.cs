@@ -114,9 +114,8 @@ namespace Telrarel.RDAM
                 Console.WriteLine("Number of Measurement is {0}", Count);
             }
 
-            // The check is >=, so at most MaxCount-1 entries can be written and one slot is always
-            // free.
-            if (Count >= MaxCount)
+            // At most MaxCount entries, one a slot, as Read accepts.
+            if (Count > MaxCount)
             {
                 throw new NotSupportedException("Multi Measurement count exceeds the limit:" +
                     String.Format(" CurrentCount={0} Limit={1}", Count, MaxCount));

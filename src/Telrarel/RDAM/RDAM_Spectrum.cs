@@ -527,14 +527,16 @@ namespace Telrarel.RDAM
         {
             // Sorts the caller's list in place by m/z to keep the sorted invariant.
             dat.Sort(new mzCmpr());
-            // MinInt is left as it was and not recomputed here.
             BasePeakInt = BasePeakMz = TIC = 0.0;
+            MinInt = double.MaxValue;
             spect = new RDAM_PEAK_RAW[dat.Count];
             for (int i = 0; i < dat.Count; i++)
             {
                 spect[i].SigInt = (float)dat[i][1];
                 spect[i].Mz = (float)dat[i][0];
                 TIC += dat[i][1];
+                if (MinInt > dat[i][1])
+                    MinInt = dat[i][1];
                 if (BasePeakInt < dat[i][1])
                 {
                     BasePeakInt = dat[i][1];

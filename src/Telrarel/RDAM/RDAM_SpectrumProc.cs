@@ -351,6 +351,7 @@ namespace Telrarel.RDAM
         {
             dat.Sort(new mzCmpr());
             BasePeakInt = BasePeakMz = TIC = 0.0;
+            MinInt = double.MaxValue;
             spect = new RDAM_PEAK_PROC[dat.Count];
             for (int i = 0; i < dat.Count; i++)
             {
@@ -361,6 +362,8 @@ namespace Telrarel.RDAM
                 spect[i].SpotID = NextSpotID;
                 spect[i].Type = RDAM_PEAK_TYPE.RDAM_PEAK_UNPROCESSED;
                 TIC += dat[i][1];
+                if (MinInt > dat[i][1])
+                    MinInt = dat[i][1];
                 if (BasePeakInt < dat[i][1])
                 {
                     BasePeakInt = dat[i][1];

@@ -34,9 +34,6 @@ namespace Telrarel.RDAM
             // repeated calls cost no I/O.
             if (fpos_XENC == prev_XENC && fpos_XAS == prev_XAS) return;
 
-            prev_XENC = fpos_XENC;
-            prev_XAS = fpos_XAS;
-
             // Saved so the caller's stream position survives writing this block at its own
             // location.
             long currPos = facc.Position;
@@ -64,6 +61,9 @@ namespace Telrarel.RDAM
             }
 
             base.Write();
+            // Noted only once written, so a failed write is tried again by the next call.
+            prev_XENC = fpos_XENC;
+            prev_XAS = fpos_XAS;
 
             //restore position
             facc.Seek(currPos, System.IO.SeekOrigin.Begin);

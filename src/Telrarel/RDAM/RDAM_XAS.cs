@@ -88,8 +88,7 @@ namespace Telrarel.RDAM
             //Annotation Header;
             if (TryToReadHeader() != null)
             {
-                // The header was found, so reading goes back to its start and the serializer sees
-                // the header record as well.
+                // The header was found, so reading goes back to the record after it.
                 facc.Seek(annotationStartPosition, SeekOrigin.Begin);
             }
             else
@@ -230,8 +229,8 @@ namespace Telrarel.RDAM
             if (headerTag != null)
             {
                 annotImgData.Header = headerTag;
-                // Goes back to the header record, and the first unpack below is taken to consume
-                // it.
+                // annotationStartPosition is the start of the record after the header, so the
+                // read below takes the image.
                 facc.Seek(annotationStartPosition, SeekOrigin.Begin);
             }
             else

@@ -106,8 +106,10 @@ namespace Telrarel.RDAM
 				Point[] pts = new Point[x.Length];
 				for (int i = 0; i < x.Length; i++)
 					pts[i] = new Point(x[i], y[i]);
-				using (Pen linePen = new Pen(col, 1))
-					gr.DrawLines(linePen, pts);
+				// A line needs two points; with fewer only the frame is drawn.
+				if (pts.Length > 1)
+					using (Pen linePen = new Pen(col, 1))
+						gr.DrawLines(linePen, pts);
 			}
 		}
 		public void DrawGraph(Graphics gr, Size sz, Color col) {
@@ -118,8 +120,10 @@ namespace Telrarel.RDAM
 				Point[] pts = new Point[x.Length];
 				for (int i = 0; i < x.Length; i++)
 					pts[i] = new Point(x[i], y[i]);
-				using (Pen linePen = new Pen(col, 1))
-					gr.DrawLines(linePen, pts);
+				// A line needs two points; with fewer only the frame is drawn.
+				if (pts.Length > 1)
+					using (Pen linePen = new Pen(col, 1))
+						gr.DrawLines(linePen, pts);
 			}
 		}
 		public void DrawVartLine(Graphics gr, double xPos, Color col) {

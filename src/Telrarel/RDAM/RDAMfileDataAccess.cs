@@ -77,11 +77,12 @@ namespace Telrarel.RDAM
             // this one. Dispose clears them again.
             RDAMfileDataBlock.ClearFPOS();
 
-            // The base stream was already opened with the original OpenOrCreate. Here it is only
-            // decided whether to read an existing layout or write a fresh one.
+            // The base stream was already opened with the original OpenOrCreate, which made an
+            // empty file if there was none. Here it is only decided whether to read an existing
+            // layout or write a fresh one into the empty file.
             if (fmode == FileMode.OpenOrCreate)
             {
-                if (File.Exists(file))
+                if (Length > 0)
                     fmode = FileMode.Open;
                 else
                     fmode = FileMode.Create;
@@ -327,7 +328,7 @@ namespace Telrarel.RDAM
         [Obsolete("use CreateMultiMesAnnotFile()")]
         public static void CreateMultiMeasurementFile(string file, bool hasAnnotation)
         {
-            using (RDAMfileDataAccess acc = new RDAMfileDataAccess(file, RDAM_FILE_TYPE.RDAM_FILE_MULTI_RAW, true))
+            using (RDAMfileDataAccess acc = new RDAMfileDataAccess(file, RDAM_FILE_TYPE.RDAM_FILE_MULTI_RAW, hasAnnotation))
             { }
         }
 

@@ -104,7 +104,7 @@ namespace Telrarel.RDAM
 		/// <param name="len">specified length</param>
 		public void PackData(Byte[] dat, Int32 len) {
 			// sanity check
-			if (currPos + len > (DatLen + hdrLen + hdrLen)) // signed-32 bit sizing
+			if (currPos + hdrLen + len > (DatLen + hdrLen)) // the 4-byte len, then len bytes
 				throw new ArgumentOutOfRangeException("len", "len is too long");
 			// put len
 			PackData((UInt32)len);

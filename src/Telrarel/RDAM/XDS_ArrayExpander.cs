@@ -470,6 +470,6 @@ namespace Telrarel.RDAM
         /// <summary>converter to string</summary>
         private static System.String toStr(double v) { return v.ToString(); }
         /// <summary>converter to string</summary>
-        private static System.String toStr(object v) { return v.ToString(); }
+        private static System.String toStr(object v) { return Convert.ToString(v); }
     }
 }

@@ -169,12 +169,12 @@ public class XtraDataSerializer {
   public object Read(FileStream fs, Type objType, bool isBinary) {
     object obj = null;
     using (MemoryStream mstream = new MemoryStream()) {
-      // Reads the whole file from its current position into one buffer; the length is cast to int,
-      // so this needs files under 2 GB.
-      int len = (int)fs.Length;
+      // Reads the rest of the file from its current position into one buffer; the length is cast
+      // to int, so this needs files under 2 GB.
+      int len = (int)(fs.Length - fs.Position);
       byte[] img = new byte[len];
-      // A single Read call; a short read would leave zero bytes at the end of the buffer.
-      fs.Read(img, 0, len);
+      // A single Read call; only the bytes it read are used.
+      len = fs.Read(img, 0, len);
       mstream.Write(img, 0, len);
       // Rewinds so deserialization starts at the first byte written.
       mstream.Seek (0, SeekOrigin.Begin);

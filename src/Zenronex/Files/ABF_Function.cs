@@ -203,15 +203,20 @@ namespace Zenronex.Files
             char pol;
             AbfToRdamParams(msLevel, polarity, out msLvl, out pol);
             // The cutoff is computed over the same region, level and polarity as the final
-            // retrieval: with isRangeExcluded, the spectra outside the RT range and, in them, the
-            // peaks outside the m/z range. This keeps a relative cutoff referring to the data
-            // actually returned.
+            // retrieval: with isRangeExcluded, the spectra outside the RT range (all of them when
+            // there is none) and, in them, the peaks outside the m/z range. This keeps a relative
+            // cutoff referring to the data actually returned.
             RT_RANGE_SERIES region = new RT_RANGE_SERIES(rt, mz, RDAM_RangeOpt_InEx.RDAM_RANGE_IN);
             if (isRangeExcluded && rt != null)
             {
                 region = new RT_RANGE_SERIES(true);
                 region.AddRange(new RT_RANGE(0, rt.MinMin), new MZ_RANGE_SERIES(mz, RDAM_RangeOpt_InEx.RDAM_RANGE_EX), RDAM_RangeOpt_InEx.RDAM_RANGE_IN);
                 region.AddRange(new RT_RANGE(rt.MaxMin, double.PositiveInfinity), new MZ_RANGE_SERIES(mz, RDAM_RangeOpt_InEx.RDAM_RANGE_EX), RDAM_RangeOpt_InEx.RDAM_RANGE_IN);
+            }
+            else if (isRangeExcluded)
+            {
+                region = new RT_RANGE_SERIES(true);
+                region.AddRange(new RT_RANGE(0, double.PositiveInfinity), new MZ_RANGE_SERIES(mz, RDAM_RangeOpt_InEx.RDAM_RANGE_EX), RDAM_RangeOpt_InEx.RDAM_RANGE_IN);
             }
             double cutoff = calcNewCutoff(intensityCutoff, region, msLvl, pol);
 
