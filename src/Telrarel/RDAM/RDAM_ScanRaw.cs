@@ -25,10 +25,7 @@ namespace Telrarel.RDAM
 		public RDAM_ScanRaw(RDAM_ScanRaw src) {
 			this.parentFunc = src.parentFunc;
 			// A summary-only scan has no spectrum list, and its copy has none either.
-			this.Scan = src.SummaryOnly ? null : new List<RDAM_Spectrum>();
-			if (!src.SummaryOnly)
-				foreach (RDAM_Spectrum spc in src.Scan)
-					this.Scan.Add(new RDAM_Spectrum(spc));
+			this.Scan = src.SummaryOnly ? null : src.Scan.ConvertAll(spc => new RDAM_Spectrum(spc));
 			this.SummaryOnly = src.SummaryOnly;
 			this.Summary = new RDAM_DATA_RANGE(src.Summary);
 			this.BasePeak = new RDAM_MassChro(src.BasePeak);
@@ -43,10 +40,7 @@ namespace Telrarel.RDAM
 			// src information for this constructor is a minimum info
 			this.parentFunc = src.parentFunc;
 			// A summary-only scan has no spectrum list, and its copy has none either.
-			this.Scan = src.SummaryOnly ? null : new List<RDAM_Spectrum>();
-			if (!src.SummaryOnly)
-				foreach (RDAM_Spectrum spc in src.Scan)
-					this.Scan.Add(new RDAM_Spectrum(spc));
+			this.Scan = src.SummaryOnly ? null : src.Scan.ConvertAll(spc => new RDAM_Spectrum(spc));
 			this.SummaryOnly = src.SummaryOnly;
 			this.Summary = new RDAM_DATA_RANGE();
 			this.BasePeak = new RDAM_MassChro(RDAM_MASSCHRO_TYPE.CHROMATOGRAM);
