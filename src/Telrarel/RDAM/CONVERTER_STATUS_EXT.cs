@@ -12,14 +12,14 @@ public static class CONVERTER_STATUS_EXT {
 	/// </summary>
 	public static bool IsWarning(this Telrarel.RDAM.CONVERTER_STATUS_SEVERITY severe) {
 		// Bit 1 marks a warning; a value of 3 counts as both warning and error.
-		return ((byte)((byte)severe & 1) == 1);
+		return ((byte)severe & 1) == 1;
 	}
 	
 	/// <summary>
 	/// Returns bool value if server reported Error.
 	/// </summary>
 	public static bool IsError(this Telrarel.RDAM.CONVERTER_STATUS_SEVERITY severe) {
-		return ((byte)((byte)severe & 2) == 2);
+		return ((byte)severe & 2) == 2;
 	}
 
 	/// <summary>
@@ -30,7 +30,7 @@ public static class CONVERTER_STATUS_EXT {
 		// Status bits: 1 source missing, 2 unknown type, 4 invalid source, 8 invalid option, 16
 		// same path, 32 bad destination extension, 64 destination directory missing, 128
 		// destination exists.
-		return ((byte)((byte)statval & 1) == 1);
+		return ((byte)statval & 1) == 1;
 	}
 
 	/// <summary>
@@ -38,7 +38,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means Can't interpret the Input ext to file type CONVERTER_STATUS_RETVAL.RawType.
 	/// </summary>
 	public static bool IsUnknownSrcFileType(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 2) == 2);
+		return ((byte)statval & 2) == 2;
 	}
 
 	/// <summary>
@@ -46,7 +46,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means invalid file content.
 	/// </summary>
 	public static bool IsInvalidSrcFile(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 4) == 4);
+		return ((byte)statval & 4) == 4;
 	}
 
 	/// <summary>
@@ -54,7 +54,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means specified revision option doesn't exist.
 	/// </summary>
 	public static bool IsInvalidOption(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 8) == 8);
+		return ((byte)statval & 8) == 8;
 	}
 
 	/// <summary>
@@ -62,7 +62,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means the source path equals the destination path.
 	/// </summary>
 	public static bool IsSrcDestSamePath(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 16) == 16);
+		return ((byte)statval & 16) == 16;
 	}
 
 	/// <summary>
@@ -70,7 +70,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means incapatible/invalid extension assigned to the converted DestPath.
 	/// </summary>
 	public static bool IsInvalidDestExt(this CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 32) == 32);
+		return ((byte)statval & 32) == 32;
 	}
 
 	/// <summary>
@@ -78,7 +78,7 @@ public static class CONVERTER_STATUS_EXT {
 	/// means Directory path assigned for the destination doesn't exist. 
 	/// </summary>
 	public static bool IsDestDirNotExists(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
-		return ((byte)((byte)statval & 64) == 64);
+		return ((byte)statval & 64) == 64;
 	}
 
 	/// <summary>
@@ -88,7 +88,7 @@ public static class CONVERTER_STATUS_EXT {
 	public static bool IsDestFileAlreadyExists(this Telrarel.RDAM.CONVERTER_STATUS_VALUES statval) {
 		// Bit 128 is the top bit of a byte; the cast to byte keeps only the low eight bits of the
 		// enum value.
-		return ((byte)((byte)statval & 128) == 128);
+		return ((byte)statval & 128) == 128;
 	}
 
 }

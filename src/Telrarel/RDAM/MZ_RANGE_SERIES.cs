@@ -147,7 +147,7 @@ namespace Telrarel.RDAM
 
 			// Only Include with LowerSide needs a trailing boundary..MaxValue range appended after
 			// the loop, unless the loop clears the flag.
-			bool isLastRng = ((inEx == RDAM_RangeOpt_InEx.Include) && (direction == RDAM_RangeOpt_Direction.LowerSide)) ? true : false;  // if NONE isLastRng=true else false;
+			bool isLastRng = ((inEx == RDAM_RangeOpt_InEx.Include) && (direction == RDAM_RangeOpt_Direction.LowerSide));  // if NONE isLastRng=true else false;
 			foreach (MZ_RANGE rng in rngpLow) {
 				if (direction == RDAM_RangeOpt_Direction.UpperSide) {	// add upper ranges
 					if (inEx == RDAM_RangeOpt_InEx.Include) {
@@ -232,9 +232,9 @@ namespace Telrarel.RDAM
 
 			// For Include, isLastLowCase stays true until rngAdd is placed, so a range past every
 			// existing one is appended after the loop.
-			bool isLastLowCase = (inEx == RDAM_RangeOpt_InEx.Include) ? true : false;
-			bool isLastHighCase = (inEx == RDAM_RangeOpt_InEx.Exclude) ? false : true;
-			bool isUpper = (inEx == RDAM_RangeOpt_InEx.Include) ? false : true;
+			bool isLastLowCase = (inEx == RDAM_RangeOpt_InEx.Include);
+			bool isLastHighCase = (inEx != RDAM_RangeOpt_InEx.Exclude);
+			bool isUpper = (inEx != RDAM_RangeOpt_InEx.Include);
 
 			foreach (MZ_RANGE rng in rngpLow) {
 				if (inEx == RDAM_RangeOpt_InEx.Include) {

@@ -144,7 +144,7 @@ namespace Telrarel.RDAM {
 		#region External から VL_Data へ
 		internal VL_Data		ToVLImage()
 		{	
-			VL_Data vd = new VL_Data((uint)len_VLSent);
+			VL_Data vd = new VL_Data(len_VLSent);
 			vd.PackData((byte)FuncType);
 			vd.PackData(FuncNo);
 			vd.PackData(ScanNum);
@@ -311,7 +311,7 @@ namespace Telrarel.RDAM {
 		public System.Collections.Generic.List<int> ListFunctionNos() {
 			System.Collections.Generic.List<int> fnos = new System.Collections.Generic.List<int>();
 			foreach (RDAM_FunctionElem fe in functions) {
-				fnos.Add((int)fe.FuncNo);
+				fnos.Add(fe.FuncNo);
 			}
 			return fnos;
 		}
@@ -322,7 +322,7 @@ namespace Telrarel.RDAM {
 		public System.Collections.Generic.List<RDAM_FUNC_TYPE> ListFunctionTypes() {
 			System.Collections.Generic.List<RDAM_FUNC_TYPE> ftyps = new System.Collections.Generic.List<RDAM_FUNC_TYPE>();
 			foreach (RDAM_FunctionElem fe in functions) {
-				ftyps.Add((RDAM_FUNC_TYPE)fe.FuncType);
+				ftyps.Add(fe.FuncType);
 			}
 			return ftyps;
 		}

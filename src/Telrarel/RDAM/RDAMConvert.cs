@@ -479,7 +479,7 @@ namespace Telrarel.RDAM
                 // Construct 'dim' array
                 dim = new int[rank];
                 for (int i = 0; i < rank; i++) {
-                    dim[i] = (int)ary.GetLength(i);
+                    dim[i] = ary.GetLength(i);
                 }
 
                 int[] baseNdx = new int[rank]; // Index to calc  i-th element ptr pos on data array
@@ -633,7 +633,7 @@ namespace Telrarel.RDAM
             if (ary.Rank > 1) { // Multi wank array (which cannot include jagged arrays)
                 int[] dim = new int[ary.Rank];
                 for (int i = 0; i < ary.Rank; i++) {
-                    dim[i] = (int)ary.GetLength(i);
+                    dim[i] = ary.GetLength(i);
                     Console.WriteLine("  dim={0} Len={1}", i, dim[i]);
                     int[] accNdx = new int[ary.Rank];
                     subDUMP(name, ary, level, dim, accNdx, 0, isDumpContents, isDataType); // Start recursive dump inside

@@ -563,7 +563,7 @@ namespace Telrarel.RDAM
             // that selects nothing gives an empty result.
             if (rtSeries == null || rtSeries.IsSelectedWhole)
             {
-                return RetrieveRange_Raw((MZ_RANGE)null, minInt, msLevel, polarity, summaryOnly, includeZero, false, 
+                return RetrieveRange_Raw(null, minInt, msLevel, polarity, summaryOnly, includeZero, false, 
                     isFlexibleCheckOfMsLevelPolarity);
             }
             RDAM_Scan scanDataToBeRetrieved = new RDAM_ScanRaw(this, summaryOnly);
@@ -680,7 +680,7 @@ namespace Telrarel.RDAM
         }
         public RDAM_Scan RetrieveRange_Raw(uint msLevel, char polarity, bool summaryOnly, bool includeZero)
         {
-            return RetrieveRange_Raw((MZ_RANGE)null, 0, msLevel, polarity, summaryOnly, includeZero);
+            return RetrieveRange_Raw(null, 0, msLevel, polarity, summaryOnly, includeZero);
         }
         public RDAM_Scan RetrieveRange_Raw(uint msLevel, char polarity, bool summaryOnly)
         {

@@ -514,7 +514,7 @@ namespace Telrarel.RDAM
 		}
 		public RDAM_Scan RetrieveRange(RT_RANGE tmRng, RDAM_DATA_TYPE tp, int funcNo, bool summaryOnly)
 		{
-			return RetrieveRange(tmRng, (MZ_RANGE)null, 0, tp, funcNo, summaryOnly);
+			return RetrieveRange(tmRng, null, 0, tp, funcNo, summaryOnly);
 		}
 		public RDAM_Scan RetrieveRange(MZ_RANGE mzRng, RDAM_DATA_TYPE tp, int funcNo, bool summaryOnly)
 		{
@@ -661,7 +661,7 @@ namespace Telrarel.RDAM
 			{
 				// The first PDS entry whose id is 0 or the sample-select version is returned. Any
 				// later matches are ignored, and null means none was found.
-				if ((int)prv.Id == 0 || prv.Id == RDAM_PDS_VERSION_ID.PDS_VERSION_SMPLSEL)
+				if (prv.Id == 0 || prv.Id == RDAM_PDS_VERSION_ID.PDS_VERSION_SMPLSEL)
 				{
 					return ((RDAM_Scan)prv.Value);
 				}

@@ -21,7 +21,7 @@ namespace Telrarel.RDAM
         {
             this.vls = vls;
             vls.Prev = this;
-            this.next = (RDAMfileDataBlock) vls;
+            this.next = vls;
         }
 
         internal override void UpdateFposByCurrent()

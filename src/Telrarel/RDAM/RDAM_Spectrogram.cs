@@ -276,9 +276,9 @@ public class RDAM_Spectrogram {
     if (mZ >= hashValWidth1 * hashEntNum1 + hashValWidth2 * hashEntNum2) {
       return 219;
     } else if (mZ >= hashValWidth1 * hashEntNum1) {
-      return (int)(Math.Floor((mZ - (double)hashValWidth1 * (double)hashEntNum1) / (double)hashValWidth2) + hashEntNum1);
+      return (int)(Math.Floor((mZ - hashValWidth1 * hashEntNum1) / hashValWidth2) + hashEntNum1);
     } else {
-      return (int)(Math.Floor(mZ / (double) hashValWidth1));
+      return (int)(Math.Floor(mZ / hashValWidth1));
     }
   }
 

@@ -46,7 +46,7 @@ namespace Telrarel.RDAM
 
             // BitConverter uses machine byte order, and Read decodes with the same class, so both
             // sides must stay on BitConverter.
-            Byte[] imgU = BitConverter.GetBytes((Int64)fpos_XENC);
+            Byte[] imgU = BitConverter.GetBytes(fpos_XENC);
 
             int j, i = 0;
             for (j = 0; j < imgU.Length; j++, i++)
@@ -54,7 +54,7 @@ namespace Telrarel.RDAM
                 img[i] = imgU[j];
             }
 
-            imgU = BitConverter.GetBytes((Int64)fpos_XAS);
+            imgU = BitConverter.GetBytes(fpos_XAS);
             for (j = 0; j < imgU.Length; j++, i++)
             {
                 img[i] = imgU[j];

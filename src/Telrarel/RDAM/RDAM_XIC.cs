@@ -77,7 +77,7 @@ namespace Telrarel.RDAM
 				for (int j=0; j<smoothWindowWidth; j++){
 					sumRt += RT[i + j]; sumSig += SigInt[i + j];
 				}
-				res.rt[i] = sumRt / (double)smoothWindowWidth; res.sigInt[i] = sumSig / (double)smoothWindowWidth;
+				res.rt[i] = sumRt / smoothWindowWidth; res.sigInt[i] = sumSig / smoothWindowWidth;
 			}
 			res.mz_extract_zone = mz_extract_zone;
 				

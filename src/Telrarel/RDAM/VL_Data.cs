@@ -308,7 +308,7 @@ namespace Telrarel.RDAM
 			// Byte array with a UInt32 length prefix; the length is checked against the remaining
 			// bytes before allocating.
 			UInt32 len0; this.UnpackData(out len0);
-			if ((long)len0 > (long)this.image.Length - (long)this.currPos)
+			if (len0 > this.image.Length - this.currPos)
 				throw new ArgumentOutOfRangeException("ret", "currPos over the length of the image data");
 			ret = new Byte[len0];
 			int i_ul = 0;
@@ -326,11 +326,11 @@ namespace Telrarel.RDAM
 		public void UnpackData2(out Byte[] ret) {
 			// Same as the UInt32-prefixed form but with a 2-byte length.
 			UInt16 len0; this.UnpackData(out len0);
-			if ((long)len0 > (long)this.image.Length - (long)this.currPos)
+			if (len0 > this.image.Length - this.currPos)
 				throw new ArgumentOutOfRangeException("ret", "currPos over the length of the image data");
 			ret = new Byte[len0];
 			int i_ul = 0;
-			while (i_ul < (int)len0) {
+			while (i_ul < len0) {
 				ret[i_ul] = this.image[currPos];
 				if (this.currPos > this.image.Length)
 					throw new ArgumentOutOfRangeException("ret", "currPos over the length of the image data");
@@ -475,7 +475,7 @@ namespace Telrarel.RDAM
 			// The nested record keeps its own header, so the cursor steps back and the header is
 			// copied along with the payload.
 			this.currPos -= hdrLen; // get back 4 bytes
-			if ((long)len + hdrLen > (long)this.image.Length - (long)this.currPos)
+			if (len + hdrLen > this.image.Length - this.currPos)
 				throw new ArgumentOutOfRangeException("ret", "currPos over the length of the image data");
 			ret = new VL_Data(len);
 			Byte[] dbuft = new Byte[len + hdrLen]; // may be a bit over
