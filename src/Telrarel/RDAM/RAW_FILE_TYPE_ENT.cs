@@ -19,7 +19,7 @@ namespace Telrarel.RDAM
         /// <summary>whether the raw file is dependent on MassLynx</summary>
         public bool IsEssentialMM;
         /// <summary>whether the entry is available</summary>
-        public bool IsAvailabe;
+        public bool IsAvailable;
         /// <summary>prog name and path of converter server for the raw file (new version)</summary>
         public string ConverterServerProg;
         /// <summary>pipe name of converter server for the raw file (new version)</summary>
@@ -42,7 +42,7 @@ namespace Telrarel.RDAM
 	        (RawFileType type, string maker, string desc, string ext, string filter, bool isFolder, bool isEssentialMM,
              string converterServerProg, string converterServerPipe, bool isSupportSeparateFile)
         {
-            // The assignments copy the arguments one to one. IsAvailabe is the only field not
+            // The assignments copy the arguments one to one. IsAvailable is the only field not
             // taken from a parameter.
             this.RawFileType = type;
 		    this.MakerName = maker;
@@ -53,7 +53,7 @@ namespace Telrarel.RDAM
 		    this.IsEssentialMM = isEssentialMM;
             // Every entry starts unavailable regardless of the arguments. Availability has to be
             // set after construction.
-            this.IsAvailabe = false;
+            this.IsAvailable = false;
             this.ConverterServerProg = converterServerProg;
             this.ConverterServerPipe = converterServerPipe;
             this.IsSupportSeparateFile = isSupportSeparateFile;

@@ -151,7 +151,6 @@ namespace Telrarel.RDAM
             Regex r7 = new Regex("^SZLC::MRM: Seg=(.*) Event=(.*) Transition=(.*)-(.*)");
 
             Regex r8 = new Regex("^AGMH::MRM: Transition=(.*?)-(.*?); StTm=(.*?); Cpd=(.*?);");
-            Regex r9 = new Regex("^AGMH::MS_Scan;");
             Regex r10 = new Regex("^TR::SRM: Transition=(.*?)-(.*?); Event=(.*?); Segment=(.*?);( Cpd=(.*?);)?");
 
             // The generic MS pattern fills mode, type and polarity. Processing still continues so
@@ -306,8 +305,7 @@ namespace Telrarel.RDAM
         {
             // The TIC and BPC are taken from the summary of a full-function retrieval, so the
             // whole function is read on each call.
-            RDAM_Scan scan1 = this.RetrieveRange_Raw(msLevel, polarity, true, true);
-            return scan1.TotalIon.MassChro;
+            return this.RetrieveRange_Raw(msLevel, polarity, true, true).TotalIon.MassChro;
         }
 
         public List<double[]> Get_BPC()
@@ -332,8 +330,7 @@ namespace Telrarel.RDAM
         }
         public List<double[]> Get_BPC(uint msLevel, char polarity)
         {
-            RDAM_Scan scan1 = this.RetrieveRange_Raw(msLevel, polarity, true, true);
-            return (scan1.BasePeak).MassChro;
+            return this.RetrieveRange_Raw(msLevel, polarity, true, true).BasePeak.MassChro;
         }
 
         public List<double[]> Get_XIC(double mz, double tolerance)
@@ -369,9 +366,8 @@ namespace Telrarel.RDAM
             // The tolerance is a full window width, centred on mz. For example, mz 500 with
             // tolerance 1 gives the range 499.5 to 500.5.
             MZ_RANGE mzRng = new MZ_RANGE(mz - 0.5 * tolerance, mz + 0.5 * tolerance);
-            RDAM_Scan scan1 = this.RetrieveRange_Raw(mzRng, msLevel, polarity, true, true);
             // Within the restricted m/z window, the base-peak trace serves as the XIC.
-            return scan1.BasePeak.MassChro;
+            return this.RetrieveRange_Raw(mzRng, msLevel, polarity, true, true).BasePeak.MassChro;
         }
 
         /// <summary>
@@ -500,31 +496,31 @@ namespace Telrarel.RDAM
             if (isRangeExcluded)
             {
                 RT_RANGE tmRng1 = new RT_RANGE(0, tmRng.Min.TotalMinutes);
-                scanDataToBeRetrieved = retrieveRangeRowSub(scanDataToBeRetrieved, tmRng1, mzRng, minInt, msLevel,
+                scanDataToBeRetrieved = retrieveRangeRawSub(scanDataToBeRetrieved, tmRng1, mzRng, minInt, msLevel,
                     polarity, summaryOnly, includeZero, isRangeExcluded, isFlexibleCheckOfMsLevelPolarity);
                 tmRng1 = new RT_RANGE(tmRng.Max.TotalMinutes, double.PositiveInfinity);
-                scanDataToBeRetrieved = retrieveRangeRowSub(scanDataToBeRetrieved, tmRng1, mzRng, minInt, msLevel,
+                scanDataToBeRetrieved = retrieveRangeRawSub(scanDataToBeRetrieved, tmRng1, mzRng, minInt, msLevel,
                     polarity, summaryOnly, includeZero, isRangeExcluded, isFlexibleCheckOfMsLevelPolarity);
 
             }
             else
             {
-                scanDataToBeRetrieved = retrieveRangeRowSub(scanDataToBeRetrieved, tmRng, mzRng, minInt, msLevel,
+                scanDataToBeRetrieved = retrieveRangeRawSub(scanDataToBeRetrieved, tmRng, mzRng, minInt, msLevel,
                     polarity, summaryOnly, includeZero, isRangeExcluded, isFlexibleCheckOfMsLevelPolarity);
             }
             return scanDataToBeRetrieved;
         }
 
-        private RDAM_Scan retrieveRangeRowSub(RDAM_Scan scanDataToBeRetrieved, RT_RANGE tmRng, MZ_RANGE mzRng, double minInt, uint msLevel, 
+        private RDAM_Scan retrieveRangeRawSub(RDAM_Scan scanDataToBeRetrieved, RT_RANGE tmRng, MZ_RANGE mzRng, double minInt, uint msLevel, 
             char polarity, bool summaryOnly, bool includeZero, bool isRangeExcluded, bool isFlexibleCheckOfMsLevelPolarity)
         {
             MZ_RANGE_SERIES mzSeries = new MZ_RANGE_SERIES(mzRng, isRangeExcluded ? RDAM_RangeOpt_InEx.RDAM_RANGEOPT_EXCLUDED 
                 : RDAM_RangeOpt_InEx.RDAM_RANGEOPT_INCLUDED);
-            return retrieveRangeRowSub(scanDataToBeRetrieved, tmRng, mzSeries, minInt, msLevel,
+            return retrieveRangeRawSub(scanDataToBeRetrieved, tmRng, mzSeries, minInt, msLevel,
                 polarity, summaryOnly, includeZero, isFlexibleCheckOfMsLevelPolarity);
         }
 
-        private RDAM_Scan retrieveRangeRowSub(RDAM_Scan scanDataToBeRetrieved, RT_RANGE tmRng, MZ_RANGE_SERIES mzSeries, double minInt, uint msLevel,
+        private RDAM_Scan retrieveRangeRawSub(RDAM_Scan scanDataToBeRetrieved, RT_RANGE tmRng, MZ_RANGE_SERIES mzSeries, double minInt, uint msLevel,
             char polarity, bool summaryOnly, bool includeZero, bool isFlexibleCheckOfMsLevelPolarity)
         {
             // The reader is positioned at the first matching entry at or after Min, or at the
@@ -573,7 +569,7 @@ namespace Telrarel.RDAM
             }
             foreach (RT_RANGE_BOX rBox in rtSeries)
             {
-                scanDataToBeRetrieved = retrieveRangeRowSub(scanDataToBeRetrieved, rBox.RtRange, rBox.MzSeries, minInt, msLevel,
+                scanDataToBeRetrieved = retrieveRangeRawSub(scanDataToBeRetrieved, rBox.RtRange, rBox.MzSeries, minInt, msLevel,
                     polarity, summaryOnly, includeZero, isFlexibleCheckOfMsLevelPolarity);
             }
             return scanDataToBeRetrieved;

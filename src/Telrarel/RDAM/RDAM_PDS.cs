@@ -149,7 +149,7 @@ namespace Telrarel.RDAM
 					}
 					yield break;
 				}
-				long loc_EOB = -1;
+				long loc_EOB;
 				vc.UnpackData(out loc_EOB);
 
 				if (_check_PDS_ID(verID, tgtID)) {

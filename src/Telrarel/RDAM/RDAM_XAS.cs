@@ -166,7 +166,7 @@ namespace Telrarel.RDAM
             LocateStart();
             IsOldAnnot = false;
             
-            byte[] imgData = null;
+            byte[] imgData;
 
             //obsolete code check to continue reading
             facc.ResetRead();
@@ -181,22 +181,22 @@ namespace Telrarel.RDAM
                 // read second image data
                 if (facc.Read() != null)//if there is second header in this file
                 {
-                    imgData = ReadImage2();
+                    imgData = ReadOldImage();
                 }
             }
             catch
             {
-                imgData = ReadImage2();
+                imgData = ReadOldImage();
             }
 
             return imgData;
         }
 
         //v002.03
-        private byte[] ReadImage2()
+        private byte[] ReadOldImage()
         {
             LocateStart();
-            byte[] imgData = null;
+            byte[] imgData;
 
             //obsolete code check to continue reading
             facc.ResetRead();
@@ -239,7 +239,7 @@ namespace Telrarel.RDAM
             }
             IsOldAnnot = false;
 
-            byte[] imgData = null;
+            byte[] imgData;
 
             //obsolete code check to continue reading
             facc.ResetRead();
@@ -254,12 +254,12 @@ namespace Telrarel.RDAM
                 // read second image data
                 if (facc.Read() != null)//if there is second header in this file
                 {
-                    imgData = ReadImage2();
+                    imgData = ReadOldImage();
                 }
             }
             catch
             {
-                imgData = ReadImage2();
+                imgData = ReadOldImage();
             }
 
             annotImgData.Image = imgData;

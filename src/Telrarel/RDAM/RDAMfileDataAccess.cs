@@ -448,21 +448,18 @@ namespace Telrarel.RDAM
             if (mrmSampleIndex.isReady) return;
 
             RDAM_MeasurementAccess acc = new RDAM_MeasurementAccess(this);
-            RDAM_Measurement mes = null;
             if (acc.IsMultiMeasure)
             {
                 for (int i = 0; i < acc.CountMeasurements; i++)
                 {
-                    mes = acc.Get(i);
                     // The measurement index i and the function index become the keys of both
                     // transition indexes.
-                    scanMeasurementFuncInfo(mes, i);
+                    scanMeasurementFuncInfo(acc.Get(i), i);
                 }
             }
             else
             {
-                mes = acc.Measurement;
-                scanMeasurementFuncInfo(mes, 0);
+                scanMeasurementFuncInfo(acc.Measurement, 0);
             }
             mrmSampleIndex.isReady = true;
             mrmSampleMethodIndex.isReady = true;

@@ -131,7 +131,7 @@ public void setAllAvailable() {
          dict[i].RawFileType != RawFileType.Any && 
          dict[i].RawFileType != RawFileType.Unsupported && 
          dict[i].RawFileType != RawFileType.Unknown) {
-      dict[i].IsAvailabe = true;     
+      dict[i].IsAvailable = true;     
     }
   }
 }
@@ -152,7 +152,7 @@ public void setAvailable(RawFileType type, bool val) {
              dict[i].RawFileType != RawFileType.Any &&
              dict[i].RawFileType != RawFileType.Unsupported && 
              dict[i].RawFileType != RawFileType.Unknown) {
-          dict[i].IsAvailabe = val;     
+          dict[i].IsAvailable = val;     
           return;
         } else {
           throw new System.ArgumentException("Invalid RawFileType " + type.ToString(), "type");
@@ -320,20 +320,18 @@ internal RAW_FILE_TYPE_ENT checkType(string filePath, bool includeUnsupported) {
     // The folder flag separates same-extension entries, e.g. a Thermo .raw file from a Waters .raw
     // directory.
     bool isFolder = ((File.GetAttributes(filePath) & FileAttributes.Directory) == FileAttributes.Directory);
-    bool debug = RDAMfileDataAccess.DEBUG;
     // A ".d" folder can be Agilent or Bruker; an AcqData subfolder marks Agilent, and anything
     // else is taken as Bruker.
     if (ext == ".d" ) {
       if (isFolder) {
-        RAW_FILE_TYPE_ENT type = unknown;
-        string tmp = Path.Combine(filePath, "AcqData");
-        if (Directory.Exists(tmp)) {
+        RAW_FILE_TYPE_ENT type;
+        if (Directory.Exists(Path.Combine(filePath, "AcqData"))) {
           type = getByMakerName("Agilent");
         } else {
           type = getByMakerName("Bruker");
         }
         // As in the loop below, a disabled type gives unknown unless includeUnsupported is set.
-        if (!includeUnsupported && !type.IsAvailabe) type = unknown;
+        if (!includeUnsupported && !type.IsAvailable) type = unknown;
         lastCheckedType = type;
         if (!includeUnsupported) {
           checkActualAvailabilityOfTheType(type);
@@ -347,7 +345,7 @@ internal RAW_FILE_TYPE_ENT checkType(string filePath, bool includeUnsupported) {
       if (ext == ent.Extension && isFolder == ent.IsFolder) {
         // A disabled entry is skipped rather than returned, so the search goes on and can still
         // end at unknown.
-        if (includeUnsupported || ent.IsAvailabe) {
+        if (includeUnsupported || ent.IsAvailable) {
           lastCheckedType = ent;
           if (!includeUnsupported) {
             checkActualAvailabilityOfTheType(ent);
@@ -472,7 +470,7 @@ public bool IsEssentialMM(RawFileType type) {
 /// <remarks>IsAvailable value can be set by <see cref="setAvailable"/>, <see cref="setAvailableOn"/>, and 
 /// <see cref="setAllAvailable"/>.</remarks>
 public bool IsAvailable(RawFileType type) {
-        return this.getDict(type).IsAvailabe;
+        return this.getDict(type).IsAvailable;
 }
 
 /// <summary>
@@ -510,7 +508,7 @@ public bool IsRawExtension(string ext, bool includeUnsupported) {
           if (t.Extension == ext.ToLower()) {
             // Two types share ".raw" and ".d"; the result is true if any entry with that extension
             // qualifies.
-            if (includeUnsupported || t.IsAvailabe) {
+            if (includeUnsupported || t.IsAvailable) {
               return true;
             }
           }
@@ -538,7 +536,7 @@ public string[] ListRawExtensions(bool includeUnsupported) {
   // of Any.
   List<string> lx = new List<string>();
   foreach (RAW_FILE_TYPE_ENT type in dict) {
-    if (includeUnsupported || type.IsAvailabe) {
+    if (includeUnsupported || type.IsAvailable) {
       lx.Add(type.Extension);
     }
   }
@@ -561,7 +559,7 @@ public string[] ListRawExtensions() {
 internal IEnumerable<RAW_FILE_TYPE_ENT> listAllTypes(bool includeUnsupported) {
   foreach (RAW_FILE_TYPE_ENT ent in dict) {
     // Filtering is lazy, so flags changed during enumeration affect entries not yet yielded.
-    if (!includeUnsupported && !ent.IsAvailabe) continue;
+    if (!includeUnsupported && !ent.IsAvailable) continue;
     yield return ent;
   }
 }

@@ -69,8 +69,7 @@ namespace Telrarel.RDAM
         public void WriteEOS()
         {
             // Writes a 4-byte length of 0, which Read treats as end of section.
-            byte[] b = new byte[4];
-            b = BitConverter.GetBytes((UInt32)0);
+            byte[] b = BitConverter.GetBytes((UInt32)0);
             this.Write(b, 0, b.Length);
         }
 

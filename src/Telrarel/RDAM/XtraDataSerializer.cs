@@ -146,17 +146,15 @@ public class XtraDataSerializer {
   /// <param name="objType">object type being restored</param>
   /// <param name="isBinary">do we read from binary xml</param>
   public object Read(MemoryStream mstream, Type objType, bool isBinary) {
-    object obj = null;
     DataContractSerializer deser = new DataContractSerializer(objType);
     if (isBinary) {
       // Maximal quotas, as text mode has, and no shared dictionary; the reader has to match the
       // plain CreateBinaryWriter call used by Write.
       XmlDictionaryReader reader = XmlDictionaryReader.CreateBinaryReader(mstream, null, XmlDictionaryReaderQuotas.Max);
-      obj = deser.ReadObject(reader);
+      return deser.ReadObject(reader);
     } else {
-      obj = deser.ReadObject(mstream);
+      return deser.ReadObject(mstream);
     }
-    return obj;
   }
 
   /// <summary>
@@ -205,8 +203,7 @@ public class XtraDataSerializer {
     object obj = null;
     using (MemoryStream mstream = new MemoryStream()) {
       byte[] img = readImage(facc);
-      int len = img.Length;
-      mstream.Write(img, 0, len);
+      mstream.Write(img, 0, img.Length);
       mstream.Seek (0, SeekOrigin.Begin);
       obj = Read(mstream, objType, isBinary);
     }
@@ -218,7 +215,7 @@ public class XtraDataSerializer {
     // read.
     long prevPos = facc.Position;
     IsOldAnnot = false;
-    byte[] img = null;
+    byte[] img;
     facc.ResetRead();
     VL_Data vl = facc.Read();
     // The first UnpackData call comes before the try, so if it fails the old-format fallback is
@@ -230,22 +227,22 @@ public class XtraDataSerializer {
       // the old format.
       vl.UnpackData(out img);
       if (facc.Read() != null) {
-        img = readImage2(facc, prevPos);
+        img = readOldImage(facc, prevPos);
       }
     } catch {
-      img = readImage2(facc, prevPos);
+      img = readOldImage(facc, prevPos);
     }
 
     return img;
   }
 
   // reads the annotation image stored in the old format
-  byte[] readImage2(RDAMfileDataAccess facc, long prevPos) {
+  byte[] readOldImage(RDAMfileDataAccess facc, long prevPos) {
     // Returns to the saved position before ResetRead, so the fallback starts from the same place
     // as the first attempt.
     facc.Seek(prevPos, SeekOrigin.Begin);
 
-    byte [] img = null;
+    byte[] img;
 
     facc.ResetRead();
     VL_Data vl = facc.Read();
