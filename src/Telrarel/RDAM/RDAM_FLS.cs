@@ -94,8 +94,8 @@ namespace Telrarel.RDAM
          base.Read();
          // 普通の実装
          prev_RDS = fpos_RDS = BitConverter.ToInt64( img, 0 );
-         prev_VLS = fpos_VLS = BitConverter.ToInt64( img, 8 );
-         prev_PDS = fpos_PDS = BitConverter.ToInt64( img, 16 );
+         prev_VLS = fpos_VLS = BitConverter.ToInt64( img, len_fposImg );
+         prev_PDS = fpos_PDS = BitConverter.ToInt64( img, len_fposImg * 2 );
       }
       /// <summary>
       /// Read first so that the three block objects take the offsets stored on disk.

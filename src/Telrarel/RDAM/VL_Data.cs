@@ -124,7 +124,7 @@ namespace Telrarel.RDAM
 		}
 
 		public void PackData(Byte dat) {
-			if (currPos + 1 > (DatLen + 4))
+			if (currPos + 1 > (DatLen + hdrLen))
 				throw new ArgumentOutOfRangeException("dat", "byte data exceeded the limit");
 			image[currPos++] = dat;
 		}
