@@ -575,8 +575,7 @@ namespace Telrarel.ABFCvt {
     public static string GetPathNameOnTemporalDir( string outputPath ) {
       if( outputPath == null || outputPath == "" )
         throw new ArgumentException();
-      string tmpPath = Path.Combine( Path.GetTempPath(), Path.GetFileNameWithoutExtension( outputPath ) );
-      return tmpPath;
+      return Path.Combine( Path.GetTempPath(), Path.GetFileNameWithoutExtension( outputPath ) );
     }
     public static bool IsOutputPathWritable( string outputPath ) {
       string message;

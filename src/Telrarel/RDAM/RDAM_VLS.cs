@@ -153,9 +153,8 @@ namespace Telrarel.RDAM
                 scan = scan.HasValue ? scan.Value - 1 : default(uint?);
             }
             scan = fs.HasValue ? fs.Value + 1 : default(uint?);
-            int qq;
-            while ((qq = getIndex(funcNo, scan.Value)) >= 0 && qq < vlsList.Count) {
-                if (rt2ScanSub(scan, vlsList[qq], msLevel, polarity, ref firstFoundWoCond)) {
+            while ((ndx = getIndex(funcNo, scan.Value)) >= 0 && ndx < vlsList.Count) {
+                if (rt2ScanSub(scan, vlsList[ndx], msLevel, polarity, ref firstFoundWoCond)) {
                     return scan;
                 }
                 scan = scan.HasValue ? scan.Value + 1 : default(uint?);

@@ -262,13 +262,13 @@ namespace Telrarel.RDAM
             return ra;
         }
 
-        /// <summary>create an instance of multi-dimensioinal array; determines details of the array using totdim and specified elemnts in dim</summary>
+        /// <summary>create an instance of multi-dimensioinal array; determines details of the array using totLen and specified elemnts in dim</summary>
         /// <param name="objType">type of array instance</param>
         /// <param name="dim">an array of dimensional numbers</param>
-        /// <param name="totDim">total number of dimensions</param>
+        /// <param name="totLen">total number of elements</param>
         /// <param name="detDim">determined dimensional numbers</param>
         /// <returns>created instance of Array</returns>
-        private static Array createArrayInstance(Type objType, int?[] dim, int totDim/*in*/, ref int[] detDim/*out*/)
+        private static Array createArrayInstance(Type objType, int?[] dim, int totLen/*in*/, ref int[] detDim/*out*/)
         {
             // A dim with no unspecified entry leaves detDim fully copied. The length check then
             // happens only in execArrayReassemble.
@@ -302,7 +302,7 @@ namespace Telrarel.RDAM
                 // the others, truncated by integer division. For 24 elements and dims (2, null, 4)
                 // it becomes 24 / 8 = 3. For 25 elements it would also be 3, and
                 // execArrayReassemble then rejects the length mismatch.
-                detDim[nulConDim.Value] = totDim / mulDetVal;
+                detDim[nulConDim.Value] = totLen / mulDetVal;
             }
 
             return createArrayInstance(objType, detDim);
