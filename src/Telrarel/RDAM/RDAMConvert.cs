@@ -556,7 +556,7 @@ namespace Telrarel.RDAM
         // Restore serialized version of the array
         public System.Array GetValue()
         {
-            System.Array ret = null;
+            System.Array ret;
             if (rank > 1) { // Multirank array which can be stored in a System.Array
                 if (dim == null) {
                     throw new System.IO.InvalidDataException("int[] dim must exist for rank > 1");
