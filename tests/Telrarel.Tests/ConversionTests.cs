@@ -71,6 +71,11 @@ namespace Telrarel.Tests
             Ok(cvt.ConvertSeparateFile(c, sep, false));
             Assert.Equal(new[] { "Mes001Fnc001.abf", "Mes001Fnc002.abf" }, Directory.GetFiles(sep).Select(Path.GetFileName).OrderBy(x => x));
             Assert.Equal("c", MeasurementNames(Path.Combine(sep, "Mes001Fnc002.abf")));
+            // the folder again: refused without overwrite, replaced with it
+            Assert.Equal(CONVERTER_STATUS_SEVERITY.Error, cvt.ConvertSeparateFile(b, sep, false).Severity);
+            Assert.Equal("c", MeasurementNames(Path.Combine(sep, "Mes001Fnc002.abf")));
+            Ok(cvt.ConvertSeparateFile(b, sep, true));
+            Assert.Equal("b", MeasurementNames(Path.Combine(sep, "Mes001Fnc002.abf")));
 
             var opts = new RDAMConvert();
             opts.OptionParameters["PercentIntensityCutoff"] = (float?)50f;

@@ -232,7 +232,7 @@ namespace Telrarel.ABFCvt {
         if( !isAcceptExt ) {
           abfres.parameterError( "Extension " + ext + " is not acceptable" );
         }
-        if( Directory.Exists( iof.OutFile ) ) {
+        if( Directory.Exists( iof.OutFile ) && !IsOutputFileSeparateByMeasurementFunction ) {
           abfres.parameterError( "Output file path is already used as Directory name" );
         }
         if( File.Exists( iof.OutFile ) && !forceOverwrite && !appendMode ) {
